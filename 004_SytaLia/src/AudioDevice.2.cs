@@ -1,0 +1,7 @@
+using System;
+
+using connection = System.IntPtr;
+
+namespace SytaLia
+{
+}
