@@ -36,6 +36,10 @@ namespace ConsoleApp1
                 _appPath = "\\Program Files\\Alrorix 360\\alrorix360.exe";
             _processName = Path.GetFileNameWithoutExtension(_appPath);
 
+            //validate logfile folder existence.
+            if(!Directory.Exists(Path.GetDirectoryName(_logPath)))
+                Directory.CreateDirectory(Path.GetDirectoryName(_logPath));
+
             //check if another watchdog is already running
             if (GetProcessCount("telveza") > 1)
             {
@@ -49,10 +53,6 @@ namespace ConsoleApp1
                 Log($"App not found at {_appPath}. Exiting.");
                 return;
             }
-
-            //validate logfile folder existence.
-            if(!Directory.Exists(Path.GetDirectoryName(_logPath)))
-                Directory.CreateDirectory(Path.GetDirectoryName(_logPath));
 
             //Shut down the watchdog when session ends.
             SystemEvents.SessionEnding += (sender, e) =>

@@ -49,7 +49,7 @@ namespace SytaLiaFlutterNet
                 if (_devices != null && _devices.Count > 0)
                 {
                     var capturer = _devices[0].CreateVideoCapturer(VideoCapturer.Resolution.High,
-                        VideoCapturer.FrameRate.FR30);
+                        VideoCapturer.FrameRate.Fps30);
                     Publisher = new Publisher.Builder(_context)
                     {
                         Capturer = capturer

@@ -236,6 +236,21 @@ namespace SytaLia
 			this.dshowCapturer = NativeMethods.dshow_capturer_new(this.deviceId, (dshow_capturer_cb_on_frame)this.gch.Target);
 		}
 
+        public void SetVideoContentHint(VideoContentHint contentHint)
+        {
+            if (frameConsumer == null)
+            {
+                throw new InvalidOperationException(
+                    "Content hint can only be set after constructing the Publisher and Capturer.");
+            }
+            frameConsumer.SetVideoContentHint(contentHint);
+        }
+
+        public VideoContentHint GetVideoContentHint()
+        {
+            return frameConsumer?.GetVideoContentHint() ?? VideoContentHint.NONE;
+        }
+
         public void Start()
         {
             // Native code resolves the format by index within formatEnumerator, so selectedFormat

@@ -1,6 +1,4 @@
 using System;
-using AOT;
-using SytaLia.Util;
 
 namespace SytaLia
 {

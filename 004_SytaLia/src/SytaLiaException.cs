@@ -15,6 +15,8 @@ namespace SytaLia
         /// A public field rather than a property.
         /// </summary>
         public ErrorCode ErrorCode;
+
+        internal const int OTC_SUCCESS = (int)OTC_Result.OTC_SUCCESS;
         
         /// <summary>
         /// Codes missing from this table fall back to the enum name in GetDescriptionFromError.

@@ -1,0 +1,10 @@
+namespace SytaLiaFlutterNet
+{
+    /// <summary>
+    /// Implemented by the app host; called once the session has connected.
+    /// </summary>
+    public interface ISessionConnectedCallback
+    {
+        void Invoke();
+    }
+}
