@@ -162,8 +162,8 @@ namespace SytaLia
         /// </summary>
         int ISessionNative.otc_session_send_signal_to_connection_with_options(IntPtr session, string type, string data, IntPtr connection, otc_signal_options options)
         {
-            Byte[] typeBytes = (type != null) ? System.Text.Encoding.UTF8.GetBytes(type) : null;
-            Byte[] dataBytes = (data != null) ? System.Text.Encoding.UTF8.GetBytes(data) : null;
+            Byte[] typeBytes = (type != null) ? System.Text.Encoding.UTF8.GetBytes(type + "\0") : null;
+            Byte[] dataBytes = (data != null) ? System.Text.Encoding.UTF8.GetBytes(data + "\0") : null;
 
             return otc_session_send_signal_to_connection_with_options(session, typeBytes, dataBytes, connection, options);
         }
