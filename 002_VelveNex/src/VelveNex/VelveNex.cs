@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Google.Protobuf;
-using MCSProto;
+using McsProto;
 
 namespace VelveNex
 {
