@@ -7,7 +7,7 @@ using Xunit;
 namespace Tests
 {
     // Collects what event handlers report, so that a test can wait for it.
-    class Events<T>
+    public class Events<T>
     {
         readonly BlockingCollection<T> items = new BlockingCollection<T>();
 

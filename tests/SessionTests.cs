@@ -1,34 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using SytaLia;
 using Xunit;
 
 namespace Tests
 {
-    public class SessionTests : IDisposable
+    public class SessionTests : SdkTest
     {
-        readonly Context context = new Context(new DirectDispatcher());
-        readonly List<Session> sessions = new List<Session>();
-
-        public void Dispose()
-        {
-            sessions.ForEach(s => s.Dispose());
-            context.Dispose();
-        }
-
-        Session Connected(string sessionId, bool suppressed = false, Action<Session> before = null)
-        {
-            var session = new Session.Builder(context, "key", sessionId) { ConnectionEventsSuppressed = suppressed }.Build();
-            sessions.Add(session);
-            before?.Invoke(session);
-            var connected = new Events<bool>();
-            session.Connected += (s, e) => connected.Add(true);
-            session.Connect("token");
-            connected.Next();
-            return session;
-        }
-
         [Fact]
         public void ContextStartsTheEngineOnceAndTheLastDisposeEndsIt()
         {

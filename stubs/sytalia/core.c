@@ -66,6 +66,13 @@ int64_t engine_now(void)
     return (int64_t)time(NULL);
 }
 
+double engine_now_ms(void)
+{
+    struct timespec t;
+    clock_gettime(CLOCK_REALTIME, &t);
+    return t.tv_sec * 1000.0 + t.tv_nsec / 1e6;
+}
+
 void engine_log(int level, const char *fmt, ...)
 {
     static const char *names[] = { "", "ERROR", "WARN", "INFO", "DEBUG" };

@@ -79,7 +79,7 @@ int otc_stream_delete(otc_stream *stream)
     return OTC_SUCCESS;
 }
 
-const char *otc_stream_get_stream_id(const otc_stream *s) { return s ? s->id : NULL; }
+const char *otc_stream_get_id(const otc_stream *s) { return s ? s->id : NULL; }
 const char *otc_stream_get_name(const otc_stream *s) { return s ? s->name : NULL; }
 int otc_stream_has_audio(const otc_stream *s) { return s && s->has_audio; }
 int otc_stream_has_video(const otc_stream *s) { return s && s->has_video; }
