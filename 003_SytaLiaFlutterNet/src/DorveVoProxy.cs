@@ -9,6 +9,7 @@ namespace SytaLiaFlutterNet
         private bool disposedValue;
         private ISessionConnectedCallback? _sessionConnected;
         private ISessionErrorCallback? _sessionError;
+        private int _cameraIndex;
 
         /// <summary>
         /// Shared instance; the public constructor still allows separate instances, each with its
@@ -48,6 +49,7 @@ namespace SytaLiaFlutterNet
                 // the missing device is reported after connecting.
                 if (_devices != null && _devices.Count > 0)
                 {
+                    _cameraIndex = 0;
                     var capturer = _devices[0].CreateVideoCapturer(VideoCapturer.Resolution.High,
                         VideoCapturer.FrameRate.Fps30);
                     Publisher = new Publisher.Builder(_context)
@@ -94,17 +96,31 @@ namespace SytaLiaFlutterNet
 
         public void ToggleCamera()
         {
-
+            var devices = VideoCapturer.EnumerateDevices();
+            if (null == Publisher?.Stream || devices.Count == 0)
+                return;
+            // The next camera after the last is the first; its publisher replaces the old one.
+            _cameraIndex = (_cameraIndex + 1) % devices.Count;
+            Session?.Unpublish(Publisher);
+            Publisher.Dispose();
+            Publisher = new Publisher.Builder(_context)
+            {
+                Capturer = devices[_cameraIndex].CreateVideoCapturer(VideoCapturer.Resolution.High,
+                    VideoCapturer.FrameRate.Fps30)
+            }.Build();
+            Session?.Publish(Publisher);
         }
 
         public void ToggleAudio(bool enabled)
         {
-
+            if (null != Publisher)
+                Publisher.PublishAudio = enabled;
         }
 
         public void ToggleVideo(bool enabled)
         {
-
+            if (null != Publisher)
+                Publisher.PublishVideo = enabled;
         }
 
         public void OnPause()

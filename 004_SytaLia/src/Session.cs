@@ -133,12 +133,13 @@ namespace SytaLia
 				// explicit Dispose, never frees the handle or deletes the session twice.
 				disposedValue = true;
 				try {
-					if (sessionCallbacks.userData != IntPtr.Zero) {
-						IntPtrHelper.Free (sessionCallbacks.userData);
-					}
+					// The native session is deleted first, so no callback can reach a freed handle.
 					if (sessionPtr != IntPtr.Zero) {
 						otkit.otc_session_delete (sessionPtr);
 						sessionPtr = IntPtr.Zero;
+					}
+					if (sessionCallbacks.userData != IntPtr.Zero) {
+						IntPtrHelper.Free (sessionCallbacks.userData);
 					}
 				} catch (Exception e) {
 					Logger.Info ("Session", "Dispose", "Error: {0}", e.ToString ());

@@ -21,7 +21,7 @@ static pthread_mutex_t queue_lock = PTHREAD_MUTEX_INITIALIZER;
 static pthread_cond_t queue_cond = PTHREAD_COND_INITIALIZER;
 static task *queue_head, *queue_tail;
 static pthread_t worker;
-static int running;
+static int running, worker_alive, worker_joinable;
 static int log_level;
 static void (*log_callback)(const char *message);
 static unsigned long next_id;
@@ -89,15 +89,22 @@ void engine_log(int level, const char *fmt, ...)
     engine_unlock();
 }
 
+/* Runs the queued tasks; a worker idle for a while ends, and the next post starts another, so an
+ * idle engine holds no thread that its host waits for at exit. */
 static void *work(void *unused)
 {
     (void)unused;
     for (;;) {
         pthread_mutex_lock(&queue_lock);
+        struct timespec until;
+        clock_gettime(CLOCK_REALTIME, &until);
+        until.tv_sec += 1;
         while (!queue_head && running)
-            pthread_cond_wait(&queue_cond, &queue_lock);
+            if (pthread_cond_timedwait(&queue_cond, &queue_lock, &until) != 0)
+                break;
         task *t = queue_head;
         if (!t) {
+            worker_alive = 0;
             pthread_mutex_unlock(&queue_lock);
             return NULL;
         }
@@ -112,6 +119,15 @@ static void *work(void *unused)
     }
 }
 
+/* Called with queue_lock held. */
+static void start_worker(void)
+{
+    if (worker_joinable)
+        pthread_join(worker, NULL);
+    worker_alive = worker_joinable = 1;
+    pthread_create(&worker, NULL, work, NULL);
+}
+
 /* Queues work for the worker thread; tasks run one at a time, in the order they were posted. */
 void engine_post(void (*fn)(void *), void *arg)
 {
@@ -124,6 +140,8 @@ void engine_post(void (*fn)(void *), void *arg)
     else
         queue_head = t;
     queue_tail = t;
+    if (running && !worker_alive)
+        start_worker();
     pthread_cond_signal(&queue_cond);
     pthread_mutex_unlock(&queue_lock);
 }
@@ -137,7 +155,7 @@ int otc_init(void *ctx)
         return OTC_ERROR;
     }
     running = 1;
-    pthread_create(&worker, NULL, work, NULL);
+    start_worker();
     pthread_mutex_unlock(&queue_lock);
     engine_log(LOG_INFO, "engine started");
     return OTC_SUCCESS;
@@ -153,8 +171,10 @@ int otc_destroy(void)
     }
     running = 0;
     pthread_cond_signal(&queue_cond);
+    int join = worker_joinable && !pthread_equal(worker, pthread_self());
+    worker_joinable = 0;
     pthread_mutex_unlock(&queue_lock);
-    if (!pthread_equal(worker, pthread_self()))
+    if (join)
         pthread_join(worker, NULL);
     engine_log(LOG_INFO, "engine stopped");
     return OTC_SUCCESS;
