@@ -92,17 +92,20 @@ namespace Tests
             {
                 s.ConnectionCreated += (o, e) => seen.Add("joined");
                 s.ConnectionDropped += (o, e) => seen.Add("left");
+                s.StreamReceived += (o, e) => seen.Add("stream");
                 s.StreamDropped += (o, e) => seen.Add("stream dropped");
             });
             proxy.InitSession(Config("proxy end"), host, host);
             Assert.Equal("joined", seen.Next());
+            Assert.Equal("stream", seen.Next());
             proxy.EndSession();
             Assert.Equal(new[] { "stream dropped", "left" }, seen.Drain().ToArray());
 
             proxy.InitSession(Config("proxy end"), host, host);
             Assert.Equal("joined", seen.Next());
+            Assert.Equal("stream", seen.Next());
             proxy.InitSession(Config("proxy end"), host, host);
-            Assert.Equal(new[] { "stream dropped", "left", "joined" }, seen.Drain().ToArray());
+            Assert.Equal(new[] { "stream dropped", "left", "joined", "stream" }, seen.Drain().ToArray());
 
             proxy.Dispose();
             Assert.Equal(new[] { "stream dropped", "left" }, seen.Drain().ToArray());

@@ -12,6 +12,9 @@ namespace Tests
         {
             var lines = new Events<string>();
             context.Dispose();
+            // Contexts that earlier tests left undisposed give their count back when finalized.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
             Logger.Enable(Logger.Level.Info, false, lines.Add);
             try
             {
