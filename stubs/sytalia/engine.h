@@ -243,4 +243,7 @@ int subscriber_receives(const otc_subscriber *subscriber, const otc_publisher *p
 void session_joined(otc_session *session);
 void session_leaving(otc_session *session);
 
+/* audio.c: starts or stops the custom audio device's capturer and renderer as publishing and subscribing change. */
+void audio_update(void);
+
 #endif

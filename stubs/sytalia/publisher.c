@@ -135,6 +135,7 @@ static void unpublish_now(otc_publisher *p)
     otc_stream_delete(p->stream);
     p->stream = NULL;
     p->session = NULL;
+    audio_update();
 }
 
 static void do_publish(void *arg)
@@ -154,6 +155,7 @@ static void do_publish(void *arg)
     st->creation_time = engine_now();
     st->connection = otc_connection_copy(session->connection);
     p->stream = st;
+    audio_update();
     if (p->has_capturer && p->capture.on_start)
         p->capture.on_start(&p->capturer, p->capture.user_data);
     engine_log(LOG_INFO, "stream %s published in session %s", st->id, session->session_id);

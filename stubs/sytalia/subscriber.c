@@ -55,6 +55,7 @@ static void do_subscribe(void *arg)
         return;
     }
     engine_log(LOG_INFO, "subscriber %s connected to stream %s", s->id, s->stream->id);
+    audio_update();
     if (s->cb.on_connected)
         s->cb.on_connected(s, s->cb.user_data, p->stream);
 }
@@ -84,6 +85,7 @@ int otc_session_unsubscribe(otc_session *session, otc_subscriber *subscriber)
         return 2004;
     engine_lock();
     subscriber->session = NULL;
+    audio_update();
     engine_unlock();
     return OTC_SUCCESS;
 }
@@ -108,6 +110,7 @@ int otc_subscriber_delete(otc_subscriber *subscriber)
     engine_lock();
     subscriber->deleted = 1;
     subscriber->session = NULL;
+    audio_update();
     engine_unlock();
     engine_post(do_free_subscriber, subscriber);
     return OTC_SUCCESS;
