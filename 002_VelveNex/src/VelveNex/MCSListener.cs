@@ -667,7 +667,8 @@ namespace VelveNex
                 if (minsize > _messageDataLength - _messageStart)
                 {
                     MessageDebug("Need extra data");
-                    this.ReadFromStream(minsize, maxsize, () => this.OnGotMessageBytes());
+                    // The buffer also holds the header, so the body is complete at _messageStart + size.
+                    this.ReadFromStream((int)_messageStart + minsize, maxsize, () => this.OnGotMessageBytes());
                 }
                 else
                 {
