@@ -63,8 +63,8 @@ namespace Tests
             }
             finally
             {
-                watchdog.Kill();
-                foreach (var app in Apps(folder)) app.Kill();
+                if (!watchdog.HasExited) watchdog.Kill();
+                foreach (var app in Apps(folder)) try { app.Kill(); } catch (InvalidOperationException) { }
             }
         }
 
