@@ -159,7 +159,7 @@ namespace PushService
 
         class Request { public string Method, Target, Host; public Dictionary<string, string> Headers; public byte[] Body; }
 
-        static Request ReadRequest(Stream stream, bool readBody)
+        static Request ReadRequest(Stream stream)
         {
             var first = ReadLine(stream);
             if (string.IsNullOrEmpty(first)) return null;
@@ -172,13 +172,10 @@ namespace PushService
             }
             request.Headers.TryGetValue("Host", out request.Host);
             request.Host = request.Host?.Split(':')[0];
-            if (readBody)
-            {
-                if (request.Headers.TryGetValue("Expect", out var expect) && expect.Equals("100-continue", StringComparison.OrdinalIgnoreCase))
-                    Write(stream, Encoding.ASCII.GetBytes("HTTP/1.1 100 Continue\r\n\r\n"));
-                request.Headers.TryGetValue("Content-Length", out var length);
-                request.Body = ReadExactly(stream, length == null ? 0 : int.Parse(length));
-            }
+            if (request.Headers.TryGetValue("Expect", out var expect) && expect.Equals("100-continue", StringComparison.OrdinalIgnoreCase))
+                Write(stream, Encoding.ASCII.GetBytes("HTTP/1.1 100 Continue\r\n\r\n"));
+            request.Headers.TryGetValue("Content-Length", out var length);
+            request.Body = ReadExactly(stream, length == null ? 0 : int.Parse(length));
             return request;
         }
 
@@ -200,18 +197,16 @@ namespace PushService
         static void ServeProxy(TcpClient client)
         {
             var stream = client.GetStream();
-            var request = ReadRequest(stream, false);
+            var request = ReadRequest(stream);
             if (request == null) return;
             if (request.Method == "CONNECT")
             {
                 Write(stream, Encoding.ASCII.GetBytes("HTTP/1.1 200 Connection established\r\n\r\n"));
                 using (var tls = ServerTls(stream))
-                    for (var inner = ReadRequest(tls, true); inner != null; inner = ReadRequest(tls, true))
+                    for (var inner = ReadRequest(tls); inner != null; inner = ReadRequest(tls))
                         Serve(tls, inner);
                 return;
             }
-            request.Headers.TryGetValue("Content-Length", out var length);
-            request.Body = ReadExactly(stream, length == null ? 0 : int.Parse(length));
             if (request.Method == "POST" && request.Target.StartsWith("/send?"))
                 Send(stream, request);
             else
@@ -244,7 +239,7 @@ namespace PushService
         {
             var bytes = new byte[length];
             Random.NextBytes(bytes);
-            return Convert.ToBase64String(bytes).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+            return Base64Url(bytes);
         }
 
         // A new device for id 0 (or an unknown one), the same device again for a known id and token.
