@@ -1,8 +1,11 @@
 using System;
+using System.CodeDom.Compiler;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using Microsoft.CSharp;
 using SytaLia;
 using Xunit;
 
@@ -82,6 +85,29 @@ namespace Tests
             var gone = (AudioDevice.InputAudioDevice)Activator.CreateInstance(typeof(AudioDevice.InputAudioDevice),
                 BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { "Gone", "unplugged-device" }, null);
             Assert.Throws<ArgumentException>(() => AudioDevice.SetInputAudioDevice(gone));
+        }
+
+        [Fact]
+        public void TheFirstSelectOfAProcessFindsTheListedDevice()
+        {
+            // A program of its own, so that the select is the first thing in the process to encode a string.
+            var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, $"select-{Guid.NewGuid():N}.exe");
+            var built = new CSharpCodeProvider().CompileAssemblyFromSource(
+                new CompilerParameters(new[] { typeof(AudioDevice).Assembly.Location }, exe) { GenerateExecutable = true },
+                "class Select { static void Main() { var inputs = SytaLia.AudioDevice.EnumerateInputAudioDevices(); " +
+                "SytaLia.AudioDevice.SetInputAudioDevice(inputs[0]); } }");
+            Assert.Empty(built.Errors);
+            try
+            {
+                var run = Process.Start(new ProcessStartInfo("mono", exe) { UseShellExecute = false, RedirectStandardError = true });
+                var error = run.StandardError.ReadToEnd();
+                run.WaitForExit();
+                Assert.Equal("", error);
+            }
+            finally
+            {
+                File.Delete(exe);
+            }
         }
 
         [Fact]

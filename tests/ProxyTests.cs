@@ -63,13 +63,13 @@ namespace Tests
             var seen = new Events<string>();
             Connected("proxy toggles", before: s =>
             {
-                s.StreamReceived += (o, e) => seen.Add($"received {e.Stream.Width}x{e.Stream.Height}");
+                s.StreamReceived += (o, e) => seen.Add($"received {e.Stream.Width}x{e.Stream.Height} {e.Stream.HasAudio} {e.Stream.HasVideo}");
                 s.StreamDropped += (o, e) => seen.Add("dropped");
                 s.StreamHasAudioChanged += (o, e) => seen.Add("audio " + e.Stream.HasAudio);
                 s.StreamHasVideoChanged += (o, e) => seen.Add("video " + e.Stream.HasVideo);
             });
             proxy.InitSession(Config("proxy toggles"), host, host);
-            Assert.Equal("received 1280x720", seen.Next());
+            Assert.Equal("received 1280x720 True True", seen.Next());
 
             proxy.ToggleAudio(false);
             Assert.Equal("audio False", seen.Next());
@@ -77,11 +77,11 @@ namespace Tests
             Assert.Equal("video False", seen.Next());
             proxy.ToggleCamera();
             Assert.Equal("dropped", seen.Next());
-            // Camera B's format nearest to 1280x720 at 30 fps.
-            Assert.Equal("received 640x480", seen.Next());
+            // Camera B's format nearest to 1280x720 at 30 fps, audio and video still off.
+            Assert.Equal("received 640x480 False False", seen.Next());
             proxy.ToggleCamera();
             Assert.Equal("dropped", seen.Next());
-            Assert.Equal("received 1280x720", seen.Next());
+            Assert.Equal("received 1280x720 False False", seen.Next());
         }
 
         [Fact]

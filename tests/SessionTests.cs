@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using SytaLia;
 using Xunit;
 
@@ -40,10 +41,17 @@ namespace Tests
                 using (var own = new Context(dispatcher))
                 using (var session = new Session.Builder(own, "key", "dispatch").Build())
                 {
-                    var connected = new Events<IDispatcher>();
-                    session.Connected += (s, e) => connected.Add(dispatcher);
+                    // Every handler of an event runs, of both the plain and the typed events.
+                    var heard = new Events<string>();
+                    session.Connected += (s, e) => heard.Add("connected 1");
+                    session.Connected += (s, e) => heard.Add("connected 2");
+                    session.Signal += (s, e) => heard.Add("signal 1");
+                    session.Signal += (s, e) => heard.Add("signal 2");
                     session.Connect("token");
-                    Assert.Same(dispatcher, connected.Next());
+                    var connected = new[] { heard.Next(), heard.Next() };
+                    session.SendSignal("type", "data");
+                    Assert.Equal(new[] { "connected 1", "connected 2", "signal 1", "signal 2" },
+                        connected.Concat(new[] { heard.Next(), heard.Next() }).OrderBy(h => h));
                 }
             }
         }

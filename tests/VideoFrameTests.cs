@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.Runtime.InteropServices;
 using SytaLia;
@@ -70,6 +71,41 @@ namespace Tests
                     frame.Metadata = new byte[] { 1, 2, 3 };
                     Assert.Equal(new byte[] { 1, 2, 3 }, frame.Metadata);
                 }
+            }
+        }
+
+        [Fact]
+        public void FramesTheFactoriesMakeAreFreedOnDispose()
+        {
+            var pixels = new byte[1280 * 720 * 4];
+            var handle = GCHandle.Alloc(pixels, GCHandleType.Pinned);
+            try
+            {
+                var planes = new[] { handle.AddrOfPinnedObject() };
+                var strides = new[] { 1280 * 4 };
+                using (var bitmap = new Bitmap(1280, 720))
+                {
+                    var factories = new Func<VideoFrame>[]
+                    {
+                        () => VideoFrame.CreateFrameFromBuffer(SytaLia.PixelFormat.FormatArgb32, 1280, 720, handle.AddrOfPinnedObject()),
+                        () => VideoFrame.CreateFrameFromBuffer(SytaLia.PixelFormat.FormatArgb32, 1280, 720, planes, strides),
+                        () => VideoFrame.CreateYuv420pFrameFromBuffer(SytaLia.PixelFormat.FormatArgb32, 1280, 720, planes, strides),
+                        () => VideoFrame.CreateYuv420pFrameFromBitmap(bitmap),
+                    };
+                    foreach (var factory in factories)
+                    {
+                        factory().Dispose();
+                        var before = Process.GetCurrentProcess().WorkingSet64;
+                        // 50 frames of at least 1.3 MiB each.
+                        for (var i = 0; i < 50; i++)
+                            factory().Dispose();
+                        Assert.InRange(Process.GetCurrentProcess().WorkingSet64 - before, long.MinValue, 20 << 20);
+                    }
+                }
+            }
+            finally
+            {
+                handle.Free();
             }
         }
 

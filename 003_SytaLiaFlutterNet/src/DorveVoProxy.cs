@@ -99,8 +99,10 @@ namespace SytaLiaFlutterNet
             var devices = VideoCapturer.EnumerateDevices();
             if (null == Publisher?.Stream || devices.Count == 0)
                 return;
-            // The next camera after the last is the first; its publisher replaces the old one.
+            // The next camera after the last is the first; its publisher replaces the old one and
+            // keeps its audio and video toggles.
             _cameraIndex = (_cameraIndex + 1) % devices.Count;
+            bool audio = Publisher.PublishAudio, video = Publisher.PublishVideo;
             Session?.Unpublish(Publisher);
             Publisher.Dispose();
             Publisher = new Publisher.Builder(_context)
@@ -108,6 +110,8 @@ namespace SytaLiaFlutterNet
                 Capturer = devices[_cameraIndex].CreateVideoCapturer(VideoCapturer.Resolution.High,
                     VideoCapturer.FrameRate.Fps30)
             }.Build();
+            Publisher.PublishAudio = audio;
+            Publisher.PublishVideo = video;
             Session?.Publish(Publisher);
         }
 

@@ -907,7 +907,7 @@ namespace SytaLia
 
             int IAudioDeviceNative.otc_audio_module_input_device_select(string device_id)
             {
-                return otc_audio_module_input_device_select(Encoding.UTF8.GetBytes(device_id));
+                return otc_audio_module_input_device_select(Encoding.UTF8.GetBytes(device_id + "\0"));
             }
 
             IntPtr IAudioDeviceNative.otc_audio_module_output_device_enumerator_new()
@@ -937,7 +937,7 @@ namespace SytaLia
 
             int IAudioDeviceNative.otc_audio_module_output_device_select(string device_id)
             {
-                return otc_audio_module_output_device_select(Encoding.UTF8.GetBytes(device_id));
+                return otc_audio_module_output_device_select(Encoding.UTF8.GetBytes(device_id + "\0"));
             }
 
             [System.Runtime.InteropServices.UnmanagedFunctionPointer(System.Runtime.InteropServices.CallingConvention.Cdecl)]

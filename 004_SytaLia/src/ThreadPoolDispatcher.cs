@@ -10,11 +10,12 @@ namespace SytaLia
             {
                 try
                 {
-                    // BeginInvoke only works on a delegate with a single target; with several
-                    // subscribers it throws, and that exception is only logged. The EndInvoke
-                    // callback ends the async call, and an exception thrown by the handler
-                    // surfaces there on the pool thread, outside this catch.
-                    handler.BeginInvoke(sender, EventArgs.Empty, (ar) => { handler.EndInvoke(ar); }, null);
+                    // BeginInvoke only works on a delegate with a single target, so each
+                    // subscriber is invoked on its own. The EndInvoke callback ends the async
+                    // call, and an exception thrown by the handler surfaces there on the pool
+                    // thread, outside this catch.
+                    foreach (EventHandler target in handler.GetInvocationList())
+                        target.BeginInvoke(sender, EventArgs.Empty, (ar) => { target.EndInvoke(ar); }, null);
                 }
                 catch (Exception e)
                 {
@@ -29,7 +30,8 @@ namespace SytaLia
             {
                 try
                 {
-                    handler.BeginInvoke(sender, args, (ar) => { handler.EndInvoke(ar); }, null);
+                    foreach (EventHandler<T> target in handler.GetInvocationList())
+                        target.BeginInvoke(sender, args, (ar) => { target.EndInvoke(ar); }, null);
                 }
                 catch (Exception e)
                 {

@@ -198,7 +198,7 @@ namespace SytaLia
 
         /// <summary>
         /// A zero handle from the native call means the arguments were rejected. The new frame is
-        /// wrapped without a further copy.
+        /// wrapped without a further copy and is deleted on Dispose.
         /// </summary>
         public static VideoFrame CreateYuv420pFrameFromBuffer(PixelFormat sourceFormat, int width, int height, IntPtr[] planes, int[] strides)
         {
@@ -206,7 +206,7 @@ namespace SytaLia
             if (ptr == IntPtr.Zero)
                 throw new ArgumentException();
 
-            return new VideoFrame(ptr, copy: false);
+            return new VideoFrame(ptr, copy: false) { isCopy = true };
         }
 
         /// <summary>
@@ -218,7 +218,7 @@ namespace SytaLia
             if (ptr == IntPtr.Zero)
                 throw new ArgumentException();
 
-            return new VideoFrame(ptr, copy: false);
+            return new VideoFrame(ptr, copy: false) { isCopy = true };
         }
 
         /// <summary>
@@ -230,7 +230,7 @@ namespace SytaLia
             if (ptr == IntPtr.Zero)
                 throw new ArgumentException();
 
-            return new VideoFrame(ptr, copy: false);
+            return new VideoFrame(ptr, copy: false) { isCopy = true };
         }
 
         // ARGB to YUV420P
@@ -254,7 +254,7 @@ namespace SytaLia
             if (frame == IntPtr.Zero)
                 throw new ArgumentException();
 
-            return new VideoFrame(frame, copy: false);
+            return new VideoFrame(frame, copy: false) { isCopy = true };
         }
 
         /// <summary>
