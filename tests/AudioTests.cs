@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Threading.Tasks;
 using Microsoft.CSharp;
 using SytaLia;
 using Xunit;
@@ -153,7 +154,7 @@ namespace Tests
         public void MMAudioDeviceCapturesThroughTheEngineAndReportsDeviceChanges()
         {
             var list = Path.GetTempFileName();
-            File.WriteAllLines(list, new[] { "input* mm-in-0001 Stand-in Microphone", "output* mm-out-0001 Stand-in Speakers" });
+            File.WriteAllLines(list, new[] { "input* mm-in-0001 Kopfhörer (Größe L)", "output* mm-out-0001 Stand-in Speakers" });
             Environment.SetEnvironmentVariable("SYTALIA_STANDIN_AUDIO_DEVICES", list);
             try
             {
@@ -163,12 +164,20 @@ namespace Tests
                     mm.InputDeviceAdded += (s, e) => changes.Add("added " + e.Device.Id);
                     mm.InputDeviceRemoved += (s, e) => changes.Add("removed " + e.Device.Id);
                     mm.DefaultOutputDeviceChanged += (s, e) => changes.Add("default " + e.Device.Id);
-                    Assert.Equal("Stand-in Microphone", mm.EnumerateInputAudioDevices().Single().Name);
+                    Assert.Equal("Kopfhörer (Größe L)", mm.EnumerateInputAudioDevices().Single().Name);
                     mm.SetInputAudioDevice(mm.GetDefaultInputAudioDevice().Id);
                     mm.SetOutputAudioDevice(mm.GetDefaultOutputAudioDevice().Id);
                     AudioDevice.SetCustomAudioDevice(context, mm);
 
-                    var (_, _, heard) = PublishedAndHeard("mm audio");
+                    var first = Connected("mm audio");
+                    var streams = new Events<SytaLia.Stream>();
+                    var second = Connected("mm audio", before: s => s.StreamReceived += (o, e) => streams.Add(e.Stream));
+                    // With no capturer the publisher takes the first camera.
+                    var publisher = new Publisher.Builder(context).Build();
+                    first.Publish(publisher);
+                    var (subscriber, _) = Subscribed(second, streams.Next());
+                    var heard = new Events<byte[]>();
+                    subscriber.AudioData += (s, e) => heard.Add(e.SampleBuffer);
                     Assert.True(mm.IsAudioCapturerStarted());
                     Assert.True(mm.IsAudioRendererStarted());
                     Assert.Contains(heard.Next(), b => b != 0);
@@ -178,6 +187,10 @@ namespace Tests
                     Assert.Equal(new[] { "added mm-in-0002", "default mm-out-0002" }, new[] { changes.Next(), changes.Next() }.OrderBy(c => c));
                     File.WriteAllLines(list, new[] { "input* mm-in-0002 Stand-in Line In", "output* mm-out-0002 Stand-in Headphones" });
                     Assert.Equal("removed mm-in-0001", changes.Next());
+
+                    // The device is stopped while its capture thread writes.
+                    var ended = Task.Run(() => { first.Unpublish(publisher); subscriber.Dispose(); publisher.Dispose(); });
+                    Assert.True(ended.Wait(1000));
                 }
             }
             finally

@@ -20,8 +20,8 @@ namespace Tests
         {
             var devices = VideoCapturer.EnumerateDevices();
             // Camera A is listed by both back ends and kept once, from Media Foundation; the virtual camera is left out.
-            Assert.Equal(new[] { "Stand-in Camera A", "Stand-in Camera B" }, devices.Select(d => d.Name));
-            Assert.Equal("mf:standin-camera-a", devices[0].Id);
+            Assert.Equal(new[] { "Stand-in Camera A", "Stand-in Camera B", "Stand-in Camera C" }, devices.Select(d => d.Name));
+            Assert.Equal(new[] { "mf:standin-camera-a", "mf:standin-camera-b", "dshow:standin-camera-c" }, devices.Select(d => d.Id));
             Assert.Equal(4, devices[0].ListFormats().Count);
             Assert.Equal(new[] { "1920x1080@30", "640x480@30" }, devices[1].ListFormats().Select(f => $"{f.Width}x{f.Height}@{f.Fps}"));
         }
@@ -49,7 +49,8 @@ namespace Tests
             var first = Connected("camera");
             var streams = new Events<Stream>();
             var second = Connected("camera", before: s => s.StreamReceived += (o, e) => streams.Add(e.Stream));
-            var capturer = Camera("Stand-in Camera A").CreateVideoCapturer(VideoCapturer.Resolution.Low, VideoCapturer.FrameRate.Fps30);
+            // Camera C runs on the DirectShow back end.
+            var capturer = Camera("Stand-in Camera C").CreateVideoCapturer(VideoCapturer.Resolution.Low, VideoCapturer.FrameRate.Fps30);
             var renderer = new FrameRenderer();
             var publisher = new Publisher.Builder(context) { Capturer = capturer, Renderer = renderer }.Build();
 

@@ -81,6 +81,9 @@ namespace Tests
             Assert.Equal("received 640x480 False False", seen.Next());
             proxy.ToggleCamera();
             Assert.Equal("dropped", seen.Next());
+            Assert.Equal("received 1024x768 False False", seen.Next());
+            proxy.ToggleCamera();
+            Assert.Equal("dropped", seen.Next());
             Assert.Equal("received 1280x720 False False", seen.Next());
         }
 

@@ -60,10 +60,11 @@ namespace Tests
             subscriber.SubscribeToVideo = true;
             Assert.Equal("enabled SubscriberToVideo", video.Next());
 
+            Assert.Equal((1.0, true), (subscriber.AudioVolume, subscriber.SubscribeToCaptions));
             subscriber.PreferredResolution = new System.Drawing.Size(320, 240);
             subscriber.PreferredFramerate = 15;
-            subscriber.AudioVolume = 50;
-            Assert.Equal((320, 240, 15f, 50.0), (subscriber.PreferredResolution.Width, subscriber.PreferredResolution.Height, subscriber.PreferredFramerate, subscriber.AudioVolume));
+            subscriber.AudioVolume = 0.5;
+            Assert.Equal((320, 240, 15f, 0.5), (subscriber.PreferredResolution.Width, subscriber.PreferredResolution.Height, subscriber.PreferredFramerate, subscriber.AudioVolume));
 
             first.Unpublish(publisher);
             Assert.Equal(stream.Id, dropped.Next().Id);

@@ -777,13 +777,6 @@ namespace SytaLia
                 disposedValue = true;
                 try
                 {
-                    // The context is dropped only on an explicit Dispose. A finalizer run leaves
-                    // managed references alone.
-                    if (disposing)
-                    {
-                        context = null;
-                    }
-
                     if (subscriberPtr != IntPtr.Zero)
                     {
                         // The audio data callback is cleared before the native subscriber is
@@ -799,6 +792,14 @@ namespace SytaLia
                     if (subscriberCallbacks.userData != IntPtr.Zero)
                     {
                         IntPtrHelper.Free(subscriberCallbacks.userData);
+                    }
+
+                    // The context is dropped only on an explicit Dispose, and only once the native
+                    // subscriber is deleted, so a callback already under way still finds it. A
+                    // finalizer run leaves managed references alone.
+                    if (disposing)
+                    {
+                        context = null;
                     }
                 }
                 catch (Exception ex)

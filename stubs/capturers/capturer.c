@@ -27,6 +27,8 @@ typedef struct camera {
 static const camera cameras[] = {
     { "dshow:standin-camera-a", "Stand-in Camera A", 4,
       { { 1280, 720, 30, I420, 0 }, { 640, 480, 30, I420, 1 }, { 640, 480, 15, I420, 2 }, { 320, 240, 30, ARGB32, 3 } } },
+    /* a camera that only DirectShow lists */
+    { "dshow:standin-camera-c", "Stand-in Camera C", 2, { { 1024, 768, 30, I420, 0 }, { 320, 240, 30, ARGB32, 1 } } },
 };
 #else
 #define API(name) mf_capturer_##name

@@ -75,12 +75,23 @@ static void load(device_list *l)
     fclose(f);
 }
 
-/* UTF-8 (ASCII here) into UTF-16. */
+/* UTF-8 into UTF-16; a character beyond U+FFFF becomes a surrogate pair. */
 static void widen(uint16_t *out, size_t size, const char *in)
 {
+    const unsigned char *s = (const unsigned char *)in;
     size_t i = 0;
-    for (; in[i] && i + 1 < size; i++)
-        out[i] = (unsigned char)in[i];
+    while (*s && i + 2 < size) {
+        uint32_t c = *s++;
+        int more = c >= 0xF0 ? 3 : c >= 0xE0 ? 2 : c >= 0xC0 ? 1 : 0;
+        c &= more ? 0x3F >> more : 0x7F;
+        for (; more && (*s & 0xC0) == 0x80; more--)
+            c = c << 6 | (*s++ & 0x3F);
+        if (c >= 0x10000) {
+            out[i++] = (uint16_t)(0xD800 | (c - 0x10000) >> 10);
+            c = 0xDC00 | (c & 0x3FF);
+        }
+        out[i++] = (uint16_t)c;
+    }
     out[i] = 0;
 }
 

@@ -5,6 +5,7 @@
  * See engine.h. */
 #include "engine.h"
 #include <math.h>
+#include <pthread.h>
 #include <stdlib.h>
 #include <string.h>
 
@@ -78,6 +79,10 @@ typedef struct audio_device_callbacks {
 static audio_device_callbacks device;
 static int has_device, capturer_started, renderer_started;
 static audio_device_settings capture = { 48000, 1 }, render = { 48000, 1 };
+
+/* The device's write and read calls take only this lock, never the engine's, because the engine
+ * starts and stops the device while holding its own lock and the device's threads may be in them. */
+static pthread_mutex_t data_lock = PTHREAD_MUTEX_INITIALIZER;
 
 /* Samples carried to subscribers wait here until the device's renderer side reads them. */
 #define RENDER_CAPACITY (48000 * 2 * 2)
@@ -165,6 +170,7 @@ int otc_audio_device_restart_output(void)
 
 static void render_append(const int16_t *samples, size_t n)
 {
+    pthread_mutex_lock(&data_lock);
     for (size_t i = 0; i < n; i++) {
         render_ring[(render_start + render_count) % RENDER_CAPACITY] = samples[i];
         if (render_count < RENDER_CAPACITY)
@@ -172,6 +178,7 @@ static void render_append(const int16_t *samples, size_t n)
         else
             render_start = (render_start + 1) % RENDER_CAPACITY;
     }
+    pthread_mutex_unlock(&data_lock);
 }
 
 typedef struct capture_task {
@@ -221,7 +228,7 @@ int otc_audio_device_write_capture_data(const int16_t *buffer, size_t number_of_
 {
     if (!buffer)
         return ERR_NULL_OR_INVALID_PARAMETER;
-    engine_lock();
+    pthread_mutex_lock(&data_lock);
     capture_task *t = calloc(1, sizeof *t);
     t->settings = capture;
     t->frames = number_of_samples;
@@ -229,7 +236,7 @@ int otc_audio_device_write_capture_data(const int16_t *buffer, size_t number_of_
     t->samples = malloc(bytes ? bytes : 1);
     memcpy(t->samples, buffer, bytes);
     engine_post(do_carry_audio, t);
-    engine_unlock();
+    pthread_mutex_unlock(&data_lock);
     return OTC_SUCCESS;
 }
 
@@ -238,13 +245,13 @@ size_t otc_audio_device_read_render_data(int16_t *buffer, size_t number_of_sampl
 {
     if (!buffer)
         return 0;
-    engine_lock();
+    pthread_mutex_lock(&data_lock);
     size_t channels = (size_t)(render.num_channels > 0 ? render.num_channels : 1);
     size_t frames = render_count / channels < number_of_samples ? render_count / channels : number_of_samples;
     for (size_t i = 0; i < frames * channels; i++)
         buffer[i] = render_ring[(render_start + i) % RENDER_CAPACITY];
     render_start = (render_start + frames * channels) % RENDER_CAPACITY;
     render_count -= frames * channels;
-    engine_unlock();
+    pthread_mutex_unlock(&data_lock);
     return frames;
 }

@@ -1,5 +1,5 @@
 /* Stand-in for the native engine "sytalia": its life (otc_init/otc_destroy), its revision, its log,
- * and the worker thread on which every callback is fired. See engine.h. */
+ * and the worker thread on which callbacks are fired. See engine.h. */
 #define _GNU_SOURCE
 #include "engine.h"
 #include <pthread.h>

@@ -1,7 +1,11 @@
 /* Stand-in for the native engine library "sytalia" that the SytaLia SDK (004_SytaLia) calls through
- * DllImport. No network: sessions with the same session id meet in one in-process room, and every
- * callback is fired on the stand-in's own worker thread, as the engine would. Only the entry points
- * that the built SDK files declare, each with its declared signature. */
+ * DllImport. No network: sessions with the same session id meet in one in-process room, and callbacks
+ * are fired on the stand-in's own worker thread, except those that deleting a session, publisher or
+ * subscriber causes (the room's ConnectionDropped and StreamDropped, StreamDisconnected, the
+ * publisher's StreamDestroyed, a capturer's or audio device's stop), which are fired on the deleting
+ * thread before the delete returns, so that none reaches a deleted object; setting or restarting an
+ * audio device also calls it on the caller's thread. Only the entry points that the built SDK files
+ * declare, each with its declared signature. */
 #ifndef SYTALIA_STANDIN_ENGINE_H
 #define SYTALIA_STANDIN_ENGINE_H
 

@@ -25,8 +25,8 @@ otc_subscriber *otc_subscriber_new(const otc_stream *stream, const subscriber_ca
     s->cb = *callbacks;
     s->id = engine_new_id("subscriber");
     s->stream = stream_copy(stream);
-    s->subscribe_audio = s->subscribe_video = 1;
-    s->volume = 100;
+    s->subscribe_audio = s->subscribe_video = s->subscribe_captions = 1;
+    s->volume = 1.0;
     engine_lock();
     s->next = all_subscribers;
     all_subscribers = s;
