@@ -59,6 +59,8 @@ namespace Tests
         public void Dispose()
         {
             service.Kill();
+            service.WaitForExit();
+            Directory.Delete(Folder, true);
         }
     }
 
@@ -126,7 +128,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ReceivesMessagesInOneReadAndSplitAcrossReadsAndReportsTheirIds()
+        public void ReceivesMessagesOfAnySizeInOneReadAndSplitAcrossReadsAndReportsTheirIds()
         {
             var token = Registered();
             var ids = push.Send(token, "first\nsecond");
@@ -134,6 +136,10 @@ namespace Tests
             Assert.Equal("second", Until("Message: "));
             ids = ids.Concat(push.Send(token, "third, split")).ToArray();
             Assert.Equal("third, split", Until("Message: "));
+            var large = new string('x', 4000);
+            ids = ids.Concat(push.Send(token, large)).Concat(push.Send(token, "after the large one")).ToArray();
+            Assert.Equal(large, Until("Message: "));
+            Assert.Equal("after the large one", Until("Message: "));
             Assert.Equal(ids, Config["persistentIds"].Select(i => (string)i));
 
             Run();
@@ -177,7 +183,7 @@ namespace Tests
         }
 
         [Fact]
-        public void DisconnectAndUnregisterEndTheConnectionAndUnregisteredRegistersAnew()
+        public void DisconnectAndUnregisterEndTheConnectionAndUnregisteredRegistersAnewAndQuitEnds()
         {
             var token = Registered();
             Command("disconnect");
@@ -189,8 +195,13 @@ namespace Tests
             Until("Status: Disconnected");
             Command("connect");
             Until("Status: No valid config, getting new credentials.");
-            Assert.NotEqual(token, Until("FCM token: "));
+            var renewed = Until("FCM token: ");
+            Assert.NotEqual(token, renewed);
             Until("Status: Listening for messages");
+            push.Send(renewed, "before quitting");
+            Until("Message: ");
+            Command("quit");
+            Assert.True(example.WaitForExit(5000));
         }
     }
 }

@@ -7,14 +7,17 @@ using Xunit;
 
 namespace Tests
 {
-    public class WatchdogTests
+    public class WatchdogTests : IDisposable
     {
         static string Bin => AppDomain.CurrentDomain.BaseDirectory;
 
+        readonly string folder = Path.Combine(Path.GetTempPath(), "watchdog-" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose() => Directory.Delete(folder, true);
+
         // Runs telveza.exe with mono in a folder of its own, the application-data folder pointed at it.
-        static (Process watchdog, string folder) Start(bool withApp)
+        (Process watchdog, string folder) Start(bool withApp)
         {
-            var folder = Path.Combine(Path.GetTempPath(), "watchdog-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             File.Copy(Path.Combine(Bin, "telveza.exe"), Path.Combine(folder, "telveza.exe"));
             if (withApp)
@@ -64,7 +67,8 @@ namespace Tests
             finally
             {
                 if (!watchdog.HasExited) watchdog.Kill();
-                foreach (var app in Apps(folder)) try { app.Kill(); } catch (InvalidOperationException) { }
+                watchdog.WaitForExit();
+                foreach (var app in Apps(folder)) try { app.Kill(); app.WaitForExit(); } catch (InvalidOperationException) { }
             }
         }
 

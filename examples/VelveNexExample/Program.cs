@@ -42,6 +42,9 @@ namespace VelveNexExample
                     listen();
             }
             listener.Disconnect();
+            // Under Mono a Read already under way on the listen thread does not end when Disconnect
+            // disposes the stream, and Mono waits for that thread when Main returns.
+            Environment.Exit(0);
         }
     }
 }

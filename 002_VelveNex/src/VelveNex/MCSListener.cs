@@ -657,28 +657,20 @@ namespace VelveNex
 
         private void GetMessageData()
         {
-            // A body of 4096 bytes or more throws, and the exception leaves ListenForMessages.
-            // When the body is already in the buffer, it is parsed without reading from the
-            // stream.
-            if (_messageSize < 4096)
+            // A body of any size is read into _messageData, which holds 128000 bytes. When the
+            // body is already in the buffer, it is parsed without reading from the stream.
+            var minsize = _messageSize;
+            var maxsize = _messageSize;
+            if (minsize > _messageDataLength - _messageStart)
             {
-                var minsize = _messageSize;
-                var maxsize = _messageSize;
-                if (minsize > _messageDataLength - _messageStart)
-                {
-                    MessageDebug("Need extra data");
-                    // The buffer also holds the header, so the body is complete at _messageStart + size.
-                    this.ReadFromStream((int)_messageStart + minsize, maxsize, () => this.OnGotMessageBytes());
-                }
-                else
-                {
-                    MessageDebug("Data available");
-                    OnGotMessageBytes();
-                }
+                MessageDebug("Need extra data");
+                // The buffer also holds the header, so the body is complete at _messageStart + size.
+                this.ReadFromStream((int)_messageStart + minsize, maxsize, () => this.OnGotMessageBytes());
             }
             else
             {
-                throw new Exception("not implemented. message size > 4k");
+                MessageDebug("Data available");
+                OnGotMessageBytes();
             }
         }
 
