@@ -56,17 +56,21 @@ namespace Tests
             finally { handle.Free(); }
         }
 
-        // A publisher with audio in one session and its subscriber, with the AudioData it hears, in another.
-        (Publisher publisher, Subscriber subscriber, Events<byte[]> heard) PublishedAndHeard(string room)
+        // A publisher with audio (one with a TestCapturer unless one is given) in one session and its subscriber, with the
+        // AudioData it hears, in another.
+        (Publisher publisher, Subscriber subscriber, Events<byte[]> heard, Session session) PublishedAndHeard(string room, Publisher publisher = null)
         {
             var first = Connected(room);
             var streams = new Events<SytaLia.Stream>();
             var second = Connected(room, before: s => s.StreamReceived += (o, e) => streams.Add(e.Stream));
-            var (publisher, _, _) = Published(first);
+            if (publisher == null)
+                (publisher, _, _) = Published(first);
+            else
+                first.Publish(publisher);
             var (subscriber, _) = Subscribed(second, streams.Next());
             var heard = new Events<byte[]>();
             subscriber.AudioData += (s, e) => heard.Add(e.SampleBuffer);
-            return (publisher, subscriber, heard);
+            return (publisher, subscriber, heard, first);
         }
 
         [Fact]
@@ -117,7 +121,7 @@ namespace Tests
             var device = new TestAudioDevice();
             AudioDevice.SetCustomAudioDevice(context, device);
             Assert.Equal("init capturer", device.Calls.Next());
-            var (_, subscriber, heard) = PublishedAndHeard("custom audio");
+            var (_, subscriber, heard, _) = PublishedAndHeard("custom audio");
             Assert.Equal("start capturer", device.Calls.Next());
             Assert.True(device.IsAudioRendererStarted());
             var levels = new Events<float>();
@@ -142,7 +146,7 @@ namespace Tests
         {
             var device = new TestAudioDevice();
             AudioDevice.SetCustomAudioDevice(context, device);
-            var (publisher, _, heard) = PublishedAndHeard("audio transformer");
+            var (publisher, _, heard, _) = PublishedAndHeard("audio transformer");
             var listener = new Listener();
             publisher.AudioTransformers = new System.Collections.Generic.List<AudioTransformer> { Own(new AudioTransformer("listener", listener)) };
             Write(device.Bus, Tone(320));
@@ -169,15 +173,8 @@ namespace Tests
                     mm.SetOutputAudioDevice(mm.GetDefaultOutputAudioDevice().Id);
                     AudioDevice.SetCustomAudioDevice(context, mm);
 
-                    var first = Connected("mm audio");
-                    var streams = new Events<SytaLia.Stream>();
-                    var second = Connected("mm audio", before: s => s.StreamReceived += (o, e) => streams.Add(e.Stream));
                     // With no capturer the publisher takes the first camera.
-                    var publisher = new Publisher.Builder(context).Build();
-                    first.Publish(publisher);
-                    var (subscriber, _) = Subscribed(second, streams.Next());
-                    var heard = new Events<byte[]>();
-                    subscriber.AudioData += (s, e) => heard.Add(e.SampleBuffer);
+                    var (publisher, subscriber, heard, first) = PublishedAndHeard("mm audio", new Publisher.Builder(context).Build());
                     Assert.True(mm.IsAudioCapturerStarted());
                     Assert.True(mm.IsAudioRendererStarted());
                     Assert.Contains(heard.Next(), b => b != 0);

@@ -113,7 +113,9 @@ int otc_set_audio_device(const audio_device_callbacks *callbacks)
     device = *callbacks;
     has_device = 1;
     capturer_started = renderer_started = 0;
+    pthread_mutex_lock(&data_lock);
     render_start = render_count = 0;
+    pthread_mutex_unlock(&data_lock);
     CALL(on_init_audio);
     init_capturer();
     init_renderer();
