@@ -207,10 +207,14 @@ static void do_carry_audio(void *arg)
         if (p->audio_level)
             p->audio_level(p, p->cb.user_data, (float)peak);
         int heard = 0;
+        for (otc_subscriber *s = all_subscribers; s; s = s->next)
+            heard |= subscriber_receives(s, p) && s->subscribe_audio;
+        /* On the render side before a subscriber hears them, as a read need not wait for this task. */
+        if (heard)
+            render_append(t->samples, count);
         for (otc_subscriber *s = all_subscribers; s; s = s->next) {
             if (!subscriber_receives(s, p) || !s->subscribe_audio)
                 continue;
-            heard = 1;
             s->audio_packets++;
             s->audio_bytes += count * sizeof(int16_t);
             s->last_audio_level = (float)peak;
@@ -219,8 +223,6 @@ static void do_carry_audio(void *arg)
             if (s->audio_level)
                 s->audio_level(s, s->cb.user_data, (float)peak);
         }
-        if (heard)
-            render_append(t->samples, count);
     }
     free(t->samples);
     free(t);
