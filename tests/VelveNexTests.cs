@@ -119,9 +119,14 @@ namespace Tests
         }
 
         [Fact]
-        public void RegistersAndWritesItsConfig()
+        public void RegistersAndWritesItsConfigAfterARegistrationError()
         {
-            var token = Registered();
+            using (var client = new WebClient { Proxy = null })
+                client.UploadString($"http://127.0.0.1:{push.ProxyPort}/register3?error=TOO_MANY_REGISTRATIONS", "");
+            Run();
+            Until("Status: Error trying to set up push subscription: Failed to get GCM token. Reponse: Error=TOO_MANY_REGISTRATIONS");
+            var token = Until("FCM token: ", 30);
+            Until("Status: Listening for messages");
             Assert.Equal(token, (string)Config["fcm"]["token"]);
             Assert.NotEqual(0UL, (ulong)Config["gcm"]["androidId"]);
             Assert.NotNull((string)Config["keys"]["publicKey"]);
@@ -140,6 +145,9 @@ namespace Tests
             ids = ids.Concat(push.Send(token, large)).Concat(push.Send(token, "after the large one")).ToArray();
             Assert.Equal(large, Until("Message: "));
             Assert.Equal("after the large one", Until("Message: "));
+            ids = ids.Concat(push.Send(token, "and a ping", "&then=ping")).ToArray();
+            Assert.Equal("and a ping", Until("Message: "));
+            Until("Status: Received message kHeartbeatPingTag");
             Assert.Equal(ids, Config["persistentIds"].Select(i => (string)i));
 
             Run();
@@ -173,13 +181,18 @@ namespace Tests
         }
 
         [Fact]
-        public void MessageWithoutCryptoKeyIsReportedAndListeningGoesOn()
+        public void MessageWithoutCryptoKeyOrAClosedConnectionIsReportedAndListeningGoesOn()
         {
             var token = Registered();
             push.Send(token, "unreadable", "&without=crypto-key");
             Until("Status: Error processing message: crypto-key is missing");
             push.Send(token, "still here");
             Assert.Equal("still here", Until("Message: "));
+            push.Send(token, "closing", "&then=close");
+            Until("Status: IOException: The server closed the connection.");
+            Until("Status: Listening for messages");
+            push.Send(token, "reconnected");
+            Assert.Equal("reconnected", Until("Message: "));
         }
 
         [Fact]

@@ -2,8 +2,10 @@
 // installations and FCM registrations over HTTPS (reached as an HTTP proxy that takes CONNECT and
 // serves those hosts itself), the MCS listener over TLS, and a plain "POST /send?token=…" on the
 // proxy port that pushes each line of its body to the client holding that FCM token, encrypted in
-// the web-push "aesgcm" encoding with that client's keys. Its certificates are signed by a CA of its
-// own, written to <dir>/ca.pem for `cert-sync --user`.
+// the web-push "aesgcm" encoding with that client's keys ("&then=ping" adds a heartbeat ping to the
+// same write, "&then=close" ends the connection after them), and "POST /register3?error=CODE" that
+// makes the next register3 answer "Error=CODE". Its certificates are signed by a CA of its own,
+// written to <dir>/ca.pem for `cert-sync --user`.
 //
 //   mono PushService.exe <dir> [proxy port, default 18080] [MCS port, default 15228]
 using System;
@@ -54,6 +56,7 @@ namespace PushService
         static readonly Dictionary<string, Registration> fcmTokens = new Dictionary<string, Registration>();
         static readonly Dictionary<ulong, Stream> connections = new Dictionary<ulong, Stream>();
         static readonly Dictionary<ulong, List<Pending>> unacknowledged = new Dictionary<ulong, List<Pending>>();
+        static string registerError;
 
         static void Main(string[] args)
         {
@@ -84,7 +87,7 @@ namespace PushService
                 new Thread(() =>
                 {
                     try { using (client) serve(client); }
-                    catch (Exception e) when (e is IOException || e is AuthenticationException || e is ObjectDisposedException) { }
+                    catch (Exception e) when (e is IOException || e is AuthenticationException || e is ObjectDisposedException || e.InnerException is ObjectDisposedException) { }
                     catch (Exception e) { Log("error: " + e.Message); }
                 }) { IsBackground = true }.Start();
             }
@@ -209,6 +212,11 @@ namespace PushService
             }
             if (request.Method == "POST" && request.Target.StartsWith("/send?"))
                 Send(stream, request);
+            else if (request.Method == "POST" && request.Target.StartsWith("/register3?error="))
+            {
+                lock (Lock) registerError = request.Target.Substring(17);
+                Respond(stream, 200, "next register3: Error=" + registerError);
+            }
             else
                 Respond(stream, 404, "not found");
         }
@@ -284,6 +292,14 @@ namespace PushService
                 Respond(stream, 401, "Error=AUTHENTICATION_FAILED");
                 return;
             }
+            string error;
+            lock (Lock) { error = registerError; registerError = null; }
+            if (error != null)
+            {
+                Log("register3: Error=" + error);
+                Respond(stream, 200, "Error=" + error);
+                return;
+            }
             var token = NewToken(16) + ":" + NewToken(48);
             lock (Lock) gcmTokens[token] = device.Value;
             Log($"register3: device {device} for {form["X-subtype"]}");
@@ -338,7 +354,7 @@ namespace PushService
 
         static void ServeMcs(TcpClient client)
         {
-            using (var tls = ServerTls(client.GetStream()))
+            using (var tls = ServerTls(new NetworkStream(client.Client, true)))
             {
                 var version = tls.ReadByte();
                 ulong device = 0;
@@ -421,6 +437,7 @@ namespace PushService
                     return;
                 }
             query.TryGetValue("without", out var without);
+            query.TryGetValue("then", out var then);
             var lines = Encoding.UTF8.GetString(request.Body).Split('\n').Select(l => l.TrimEnd('\r')).Where(l => l.Length > 0).ToList();
             var frames = new List<byte[]>();
             var ids = new List<string>();
@@ -430,6 +447,8 @@ namespace PushService
                 frames.Add(Frame(MCSProtoTag.kDataMessageStanzaTag, Encrypt(line, registration, persistentId, without)));
                 ids.Add(persistentId);
             }
+            if (then == "ping")
+                frames.Add(Frame(MCSProtoTag.kHeartbeatPingTag, new HeartbeatPing()));
             Stream connection;
             lock (Lock)
             {
@@ -450,8 +469,10 @@ namespace PushService
                     }
                     else
                         Write(connection, frames.SelectMany(f => f).ToArray());
+                    if (then == "close")
+                        connection.Dispose();
                 }
-            Log($"send: {lines.Count} message(s) to device {registration.AndroidId}{(connection == null ? " (queued)" : "")}: {string.Join(", ", ids)}");
+            Log($"send: {lines.Count} message(s) to device {registration.AndroidId}{(connection == null ? " (queued)" : "")}{(then != null ? ", then " + then : "")}: {string.Join(", ", ids)}");
             Respond(stream, 200, string.Join("\n", ids));
         }
 

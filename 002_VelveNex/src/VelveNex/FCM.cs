@@ -68,6 +68,8 @@ namespace VelveNex
                 request.Headers.Add("x-goog-api-key", ApiKey);
                 request.Headers.Add("referer", Referer);
                 var result = await _client.SendAsync(request);
+                // An error reply carries no authToken, so it is reported by its status here.
+                result.EnsureSuccessStatusCode();
                 response = JsonConvert.DeserializeObject<JObject>(await result.Content.ReadAsStringAsync());
             }
             catch (Exception ex)

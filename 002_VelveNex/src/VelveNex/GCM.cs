@@ -79,8 +79,8 @@ namespace VelveNex
                     var result = await PostSecureForm(_registerUrl, options.AndroidId, options.SecurityToken, formData);
                     resp = await result.Content.ReadAsStringAsync();
                     // The reply is read as key=value, keeping only the text between the first and
-                    // second '='. For example, "token=abc" gives "abc", and a reply with no '='
-                    // gives null.
+                    // second '='. For example, "token=abc" gives "abc", "Error=X" gives "X", and a
+                    // reply with no '=' gives null.
                     token = resp.Contains("=") ? resp.Split('=')[1] : null;
                     // docs say this means we need to retry but doesn't say at all what we need to wait on or for
                     if (token == "PHONE_REGISTRATION_ERROR")
@@ -93,9 +93,9 @@ namespace VelveNex
                         continue;
                     }
 
-                    // Any other empty result throws. The catch below logs it and rethrows, which
-                    // ends the loop.
-                    if (string.IsNullOrEmpty(token))
+                    // An empty result, or any reply other than a token (such as another error),
+                    // throws. The catch below logs it and rethrows, which ends the loop.
+                    if (string.IsNullOrEmpty(token) || !resp.StartsWith("token="))
                     {
                         throw new Exception("Failed to get GCM token. Reponse: " + resp);
                     }

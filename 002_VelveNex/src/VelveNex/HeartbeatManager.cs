@@ -53,14 +53,15 @@ namespace VelveNex
         private void HandleTimerElapsed(Object sender, ElapsedEventArgs e)
         {
             // No heartbeat goes out until a stream id above 0 is known, yet the ack timer is still
-            // armed. A reset is then requested 30 s later unless an ack comes.
+            // armed. A reset is then requested 30 s later unless an ack comes. The flag is set
+            // before sending, so an ack that arrives at once clears it.
+            _isWaitingForAck = true;
             if (LastStreamId > 0)
             {
                 // Send the heartbeat
                 _sendHeartbeatAction.Invoke(LastStreamId, "TimerElapsed");
             }
 
-            _isWaitingForAck = true;
             _heartbeatAckTimer.Start();
         }
 

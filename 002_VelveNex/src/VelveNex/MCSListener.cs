@@ -446,14 +446,14 @@ namespace VelveNex
 
             this.UpdateStatus("Connect to mtalk.");
 
-            OpenTcpClient();
+            OpenTcpClient(cancellationToken);
         }
 
         /// <summary>
         /// The whole read loop runs synchronously here, so Connect and Listen complete only when
         /// the connection ends.
         /// </summary>
-        private void OpenTcpClient()
+        private void OpenTcpClient(CancellationToken cancellationToken)
         {
             DisposeCurrentSslStream();
             TcpClient client = new TcpClient(this._url, this._port);
@@ -479,11 +479,13 @@ namespace VelveNex
             catch (IOException ex)
             {
                 // On an IOException the client is nulled so finally does not dispose it twice,
-                // then the connection is reopened at once by calling this method again.
+                // then the connection is reopened at once by calling this method again, unless
+                // this connection was canceled by a disconnect or reset.
                 client.Dispose();
                 client = null;
                 this.HandleTcpException(ex);
-                OpenTcpClient();
+                if (!cancellationToken.IsCancellationRequested)
+                    OpenTcpClient(cancellationToken);
             }
             finally
             {
@@ -648,9 +650,12 @@ namespace VelveNex
 
         private void GetMessageTagAndSize()
         {
-            // The tag byte plus a length varint of 1 to 5 bytes: 2 to 6 bytes.
+            // The tag byte plus a length varint of 1 to 5 bytes: 2 to 6 bytes. Each buffered
+            // varint byte with its high bit set means one more byte is needed.
             int min_bytes_needed = 2;
             int max_bytes_needed = 6;
+            while (min_bytes_needed < max_bytes_needed && min_bytes_needed <= _messageDataLength && (_messageData[min_bytes_needed - 1] & 0x80) != 0)
+                min_bytes_needed++;
 
             ReadFromStream(min_bytes_needed, max_bytes_needed, () => this.OnGotMessageTagAndSize());
         }
@@ -676,7 +681,9 @@ namespace VelveNex
 
         /// <summary>
         /// Reads into _messageData at _messageDataLength until the total buffered count, including
-        /// bytes left over from earlier reads, reaches min_bytes_needed. Each Read asks for at most
+        /// bytes left over from earlier reads, reaches min_bytes_needed; when the buffer already
+        /// holds that many, nothing is read. A read of 0 bytes means the server closed the
+        /// connection and throws an IOException. Each Read asks for at most
         /// max minus what this call has already read, so a single call never takes more than
         /// max_bytes_needed bytes. This matters because the bytes that follow belong to the next
         /// frame section.
@@ -688,10 +695,14 @@ namespace VelveNex
             MessageDebug($"ReadFromStream: min_bytes_needed: {min_bytes_needed}, max_bytes_needed: {max_bytes_needed}");
             MessageDebug("Waiting...");
 
-            do
+            while (_messageDataLength < min_bytes_needed)
             {
                 var buffer = new byte[max_bytes_needed - totalbytesread];
                 var bytesRead = _sslStream.Read(buffer, 0, (max_bytes_needed - totalbytesread));
+                if (bytesRead == 0)
+                {
+                    throw new IOException("The server closed the connection.");
+                }
                 totalbytesread = totalbytesread + bytesRead;
 
                 // The whole scratch buffer is copied, even when fewer bytes arrived. The unused
@@ -699,7 +710,7 @@ namespace VelveNex
                 // by bytesRead.
                 buffer.CopyTo(_messageData, _messageDataLength);
                 _messageDataLength = _messageDataLength + bytesRead;
-            } while (_messageDataLength < min_bytes_needed);
+            }
 
             MessageDebug($"ReadFromStream complete: _messageDataLength: {_messageDataLength}");
 
