@@ -79,7 +79,9 @@ namespace Tests
             var inputs = AudioDevice.EnumerateInputAudioDevices();
             Assert.Equal(new[] { "Stand-in Microphone", "Stand-in USB Microphone (Größe M)" }, inputs.Select(d => d.Name));
             var outputs = AudioDevice.EnumerateOutputAudioDevices();
-            Assert.Equal(2, outputs.Count);
+            Assert.Equal(3, outputs.Count);
+            Assert.Null(outputs[2].Name);
+            Assert.Contains(outputs[2], AudioDevice.EnumerateOutputAudioDevices());
 
             AudioDevice.SetInputAudioDevice(inputs[1]);
             AudioDevice.SetOutputAudioDevice(outputs[1]);

@@ -43,6 +43,8 @@ namespace Tests
         {
             proxy.InitSession(Config("proxy errors", token: ""), host, host);
             Assert.Equal("error 1004: Authorization Failure - Invalid credentials were provided.", host.Calls.Next());
+            proxy.InitSession(Config("proxy errors", token: null), host, host);
+            Assert.StartsWith("error 1: Value cannot be null.", host.Calls.Next());
 
             Environment.SetEnvironmentVariable("SYTALIA_STANDIN_NO_CAMERA", "1");
             try

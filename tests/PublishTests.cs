@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using SytaLia;
@@ -133,6 +134,13 @@ namespace Tests
             publisher.VideoStatsUpdated += (s, e) => counts.Add(e.Stats.Single().PacketsSent);
             subscriber.RtcStatsReport += (s, e) => reports.Add(e.JsonArrayOfReports);
             subscriber.VideoStatsUpdated += (s, e) => counts.Add((long)e.BytesReceived);
+            // Removing another handler leaves these attached.
+            EventHandler<Publisher.RtcStatsReportArgs> other = (s, e) => { };
+            EventHandler<Subscriber.RtcStatsReportArgs> otherSubscriber = (s, e) => { };
+            publisher.RtcStatsReport += other;
+            publisher.RtcStatsReport -= other;
+            subscriber.RtcStatsReport += otherSubscriber;
+            subscriber.RtcStatsReport -= otherSubscriber;
             publisher.GetRtcStatsReport();
             Assert.Contains("\"framesSent\":2", reports.Next());
             Assert.Equal(2, counts.Next());

@@ -67,8 +67,11 @@ namespace SytaLiaFlutterNet
                 Session.StreamReceived += Session_StreamReceived;
                 Session.Connect(config.Token);
             }
-            catch
+            catch (Exception ex)
             {
+                // A failure before or while connecting reaches the error callback, with the SDK's
+                // error code where it has one.
+                _sessionError?.Invoke((int)((ex as SytaLiaException)?.ErrorCode ?? ErrorCode.GenericSDKError), ex.Message);
             }
         }
 

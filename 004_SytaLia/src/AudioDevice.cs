@@ -357,8 +357,8 @@ namespace SytaLia
             public override int GetHashCode()
             {
                 // The hash uses only Id, while Equals also compares Name; objects that compare
-                // equal therefore always hash the same. Both members throw when Id is null, and
-                // Equals also throws when Name is null on this instance.
+                // equal therefore always hash the same. Both members throw when Id is null; a null
+                // Name only equals another null Name.
                 return Id.GetHashCode();
             }
 
@@ -366,7 +366,7 @@ namespace SytaLia
             {
                 if (obj is InputAudioDevice compareTo)
                 {
-                    return Id.Equals(compareTo.Id) && Name.Equals(compareTo.Name);
+                    return Id.Equals(compareTo.Id) && string.Equals(Name, compareTo.Name);
                 }
                 return false;
             }
@@ -414,7 +414,7 @@ namespace SytaLia
             {
                 if (obj is OutputAudioDevice compareTo)
                 {
-                    return Id.Equals(compareTo.Id) && Name.Equals(compareTo.Name);
+                    return Id.Equals(compareTo.Id) && string.Equals(Name, compareTo.Name);
                 }
                 return false;
             }

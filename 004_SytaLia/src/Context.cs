@@ -152,9 +152,10 @@ namespace SytaLia {
                     // On .Net lets make sure the lazy singleton is within a valid
                     // state so that if during a GC sweep Instance is called (from another object)
                     // death is prevented.
-                    if(disposing) {
-                        // This runs only on an explicit Dispose. The fresh Lazy builds a new
-                        // context, which takes its own count reference, on the next Instance read.
+                    if(disposing && lazy.IsValueCreated && lazy.Value == this) {
+                        // This runs only on an explicit Dispose of the singleton. The fresh Lazy
+                        // builds a new context, which takes its own count reference, on the next
+                        // Instance read.
                         lazy = new Lazy<Context>(() => new Context());
                     }
 

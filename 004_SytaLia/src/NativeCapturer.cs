@@ -26,12 +26,12 @@ namespace SytaLia
         }
 
         /// <summary>
-        /// This constructor leaves nativeImpl null, so StartCapturer, StopCapturer and
-        /// DestroyCapturer would fail with a null reference when the handle is non-zero.
+        /// The handle is driven and freed through the factory's default API.
         /// </summary>
         public NativeCapturer(System.IntPtr nativeCapturer)
         {
             this.capturer = nativeCapturer;
+            this.nativeImpl = NativeCapturerFactory.CreateCapturer();
         }
 
         public int StartCapturer(int formatIndex)

@@ -384,6 +384,7 @@ namespace SytaLia
         /// <param name="opusDtx">True to enable Opus discontinuous support (DTX), which attempts to detect when there is silence in the audio and reduce the bitrate in those instances. The default setting is false.</param>
         /// <param name="subscriberAudioFallback">Whether subscribers' audio is allowed to be fallback to audio-only when the network conditions are not well. Defaults to true.</param>
         /// <param name="publisherAudioFallback">Whether publishers' audio is allowed to be fallback to audio-only when the network conditions are not well. Defaults to false.</param>
+        /// <param name="scalableScreenshare">Whether the Publisher will use resolution and frame rate of the screen sharing. Defaults to false.</param>
         [Obsolete("This constructor IS NOW DEPRECATED AND WILL BE REMOVED in the next version. Please use Publisher.Builder instead", false)]
         public Publisher(
             Context context,
@@ -395,7 +396,8 @@ namespace SytaLia
             bool stereo = false,
             bool opusDtx = false,
             bool subscriberAudioFallback = true,
-            bool publisherAudioFallback = false)
+            bool publisherAudioFallback = false,
+            bool scalableScreenshare = false)
         {
             // A context is required, because every event raised later goes through
             // context.Dispatcher.
@@ -417,7 +419,7 @@ namespace SytaLia
                 }
             }
 
-            if (hasAudioTrack && renderer == null) {
+            if (hasVideoTrack && renderer == null) {
                 // The built-in renderer is looked up by its type name. The result may be null,
                 // which the next check handles.
                 renderer = context.instantiateClassIfAvailable<IVideoRenderer>("SytaLia.VideoRenderer");
@@ -482,6 +484,7 @@ namespace SytaLia
             otkit.otc_publisher_settings_set_opus_dtx(publisherSettings, opusDtx);
             otkit.otc_publisher_settings_set_publisher_audio_fallback_enabled(publisherSettings, publisherAudioFallback);
             otkit.otc_publisher_settings_set_subscriber_audio_fallback_enabled(publisherSettings, subscriberAudioFallback);
+            otkit.otc_publisher_settings_set_scalable_screenshare(publisherSettings, scalableScreenshare);
 
             // All settings setters above must run before this call. The settings handle is deleted
             // on the next line and never used again, so a setter placed after this point would
@@ -590,7 +593,8 @@ namespace SytaLia
                     Stereo,
                     OpusDtx,
                     SubscriberAudioFallback,
-                    PublisherAudioFallback);
+                    PublisherAudioFallback,
+                    ScalableScreenshare);
             }
         }
 
@@ -693,12 +697,14 @@ namespace SytaLia
                 lock (this)
                 {
                     _rtcStatsReportEvent -= value;
-                    // Removing any handler, not just the last one, clears the native callback and
-                    // drops every handler (see the next lines). A later add then finds the event
-                    // null and registers a fresh callback.
-                    _rtcStatsCallback.on_rtc_stats_report = null;
-                    otkit.otc_publisher_set_rtc_stats_report_callback(publisherPtr, _rtcStatsCallback);
-                    _rtcStatsReportEvent = null;
+                    // Removing the last handler clears the native callback. A later add then finds
+                    // the event null and registers a fresh callback.
+                    if (_rtcStatsReportEvent == null)
+                    {
+                        _rtcStatsCallback.on_rtc_stats_report = null;
+                        otkit.otc_publisher_set_rtc_stats_report_callback(publisherPtr, _rtcStatsCallback);
+                        _rtcStatsReportEvent = null;
+                    }
                 }
             }
         }

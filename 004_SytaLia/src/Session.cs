@@ -116,6 +116,7 @@ namespace SytaLia
 					    tmpIceConfig.credentials.ToArray (),
 					    iceConfig.TransportPolicy == ICETransport.Relayed ? 1 : 0,
 					    iceConfig.IncludeServers == ICEIncludeServers.Custom ? 1 : 0) != 0) {
+					otkit.otc_session_settings_delete (settings);
 					throw new SytaLiaException ("Invalid ICE Settings");
 				}
 			}

@@ -263,12 +263,15 @@ namespace SytaLia
             {
                 lock (this)
                 {
-                    // Removing any handler clears the native callback and drops every handler. The
-                    // next add registers the callback again.
+                    // Removing the last handler clears the native callback. The next add registers
+                    // the callback again.
                     _rtcStatsReportEvent -= value;
-                    _rtcStatsCallback.on_rtc_stats_report = null;
-                    otkit.otc_subscriber_set_rtc_stats_report_callback(subscriberPtr, _rtcStatsCallback);
-                    _rtcStatsReportEvent = null;
+                    if (_rtcStatsReportEvent == null)
+                    {
+                        _rtcStatsCallback.on_rtc_stats_report = null;
+                        otkit.otc_subscriber_set_rtc_stats_report_callback(subscriberPtr, _rtcStatsCallback);
+                        _rtcStatsReportEvent = null;
+                    }
                 }
             }
         }

@@ -63,6 +63,11 @@ namespace SytaLia
             ErrorCode = ErrorCode.GenericSDKError;
         }
 
+        protected SytaLiaException(SerializationInfo info, StreamingContext context) : base(info, context)
+        {
+            ErrorCode = (ErrorCode)info.GetValue("ErrorCode", typeof(ErrorCode));
+        }
+
         internal static string GetDescriptionFromError(ErrorCode error)
         {
             string description = error.ToString();
@@ -80,8 +85,8 @@ namespace SytaLia
         public override void GetObjectData(SerializationInfo info,StreamingContext context)
         {
             base.GetObjectData(info,context);
-            // Both the code and its description are stored. No deserialization constructor is
-            // shown, so these values are written here but nothing in this class reads them back.
+            // Both the code and its description are stored; the deserialization constructor reads
+            // the code back.
             info.AddValue("ErrorCode",(object)ErrorCode);
             info.AddValue("ErrorDescription", (object)GetDescriptionFromError(ErrorCode));
         }

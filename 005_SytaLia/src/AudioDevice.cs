@@ -116,9 +116,9 @@ namespace SytaLia
 
             Logger.Info(nameof(AudioDevice), nameof(SetInputAudioDevice), "Setting audio input device [{0}]", device.Id);
 
-            // The id is encoded as UTF-8 to match how ids are decoded during enumeration. GetBytes
-            // adds no terminating zero, so the native side receives only the id's bytes.
-            byte[] deviceId = Encoding.UTF8.GetBytes(device.Id);
+            // The id is encoded as UTF-8 to match how ids are decoded during enumeration, with the
+            // terminating zero that the native side reads up to.
+            byte[] deviceId = Encoding.UTF8.GetBytes(device.Id + "\0");
 
             var ret = NativeMethods.otc_audio_module_input_device_select(deviceId);
 
@@ -152,8 +152,8 @@ namespace SytaLia
 
             Logger.Info(nameof(AudioDevice), nameof(SetOutputAudioDevice), "Setting audio output device [{0}]", device.Id);
 
-            // Encoded as UTF-8, with no terminating zero, just like the input id.
-            byte[] deviceId = Encoding.UTF8.GetBytes(device.Id);
+            // Encoded as UTF-8, with a terminating zero, just like the input id.
+            byte[] deviceId = Encoding.UTF8.GetBytes(device.Id + "\0");
 
 
             var ret = NativeMethods.otc_audio_module_output_device_select(deviceId);

@@ -56,11 +56,13 @@ namespace SytaLia
 
         public MMAudioDevice(IDispatcher dispatcher)
         {
+            // The reference is taken first, so the finalizer's release stays balanced when the
+            // constructor throws.
+            Context.AddOtkitReference();
             // Every device notification goes through the dispatcher, so a null one is rejected
             // here rather than when the first notification arrives.
             this.dispatcher = dispatcher ?? throw new ArgumentNullException(nameof(dispatcher));
             Logger.Info(nameof(MMAudioDevice), nameof(MMAudioDevice), "Creating audio device with dispatcher [{0}]", dispatcher.GetType());
-            Context.AddOtkitReference();
 
             // Native code keeps function pointers made from these delegates. Holding them in a
             // field keeps them reachable for the object's lifetime; a collected delegate would

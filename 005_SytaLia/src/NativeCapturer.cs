@@ -24,9 +24,13 @@ namespace SytaLia
             }
         }
 
+        /// <summary>
+        /// The handle is driven and freed through the factory's default API.
+        /// </summary>
         public NativeCapturer(IntPtr nativeCapturer)
         {
             this.capturer = nativeCapturer;
+            this.nativeImpl = NativeCapturerFactory.CreateCapturer();
         }
 
         private NativeCapturer()

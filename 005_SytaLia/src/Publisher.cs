@@ -509,10 +509,14 @@ namespace SytaLia
                 lock (this)
                 {
                     _rtcStatsReportEvent -= value;
-                    _rtcStatsCallback.on_rtc_stats_report = null;
-                    NativeMethods.otc_publisher_set_rtc_stats_report_cb(
-                        publisherPtr, _rtcStatsCallback);
-                    _rtcStatsReportEvent = null;
+                    // The native callback is cleared only when the last handler is removed.
+                    if (_rtcStatsReportEvent == null)
+                    {
+                        _rtcStatsCallback.on_rtc_stats_report = null;
+                        NativeMethods.otc_publisher_set_rtc_stats_report_cb(
+                            publisherPtr, _rtcStatsCallback);
+                        _rtcStatsReportEvent = null;
+                    }
                 }
             }
         }
@@ -711,7 +715,7 @@ namespace SytaLia
         /// The publisher will be attached to the session once it starts publishing.
         /// </remarks>
         [Obsolete("This constructor IS NOW DEPRECATED AND WILL BE REMOVED in the next version. Please use Publisher.Builder instead", false)]
-        public Publisher(Context context, IVideoCapturer capturer = null, string name = null, IVideoRenderer renderer = null, bool hasAudioTrack = true, bool hasVideoTrack = true, bool stereo = false, bool opusDtx = false, bool subscriberAudioFallback = true, bool publisherAudioFallback = false)
+        public Publisher(Context context, IVideoCapturer capturer = null, string name = null, IVideoRenderer renderer = null, bool hasAudioTrack = true, bool hasVideoTrack = true, bool stereo = false, bool opusDtx = false, bool subscriberAudioFallback = true, bool publisherAudioFallback = false, bool scalableScreenshare = false)
         {
             // A null context raises ArgumentNullException. A publisher with neither audio nor
             // video raises ArgumentException.
@@ -737,7 +741,7 @@ namespace SytaLia
                 }
             }
 
-            if (hasAudioTrack && renderer == null)
+            if (hasVideoTrack && renderer == null)
             {
                 // If this yields null, the DummyRenderer fallback below applies.
                 renderer = context.instantiateClassIfAvailable<IVideoRenderer>("SytaLia.VideoRenderer");
@@ -813,6 +817,7 @@ namespace SytaLia
             NativeMethods.otc_publisher_settings_set_opus_dtx(settings, opusDtx);
             NativeMethods.otc_publisher_settings_set_publisher_audio_fallback_enabled(settings, publisherAudioFallback);
             NativeMethods.otc_publisher_settings_set_subscriber_audio_fallback_enabled(settings, subscriberAudioFallback);
+            NativeMethods.otc_publisher_settings_set_scalable_screenshare(settings, scalableScreenshare);
             
             publisherPtr = NativeMethods.otc_publisher_new_with_settings(ref publisherCallbacks, settings);
 
@@ -1057,7 +1062,7 @@ namespace SytaLia
                 // happen there, including a null Context.
                 return new Publisher(Context, this.Capturer, this.Name,
                     this.Renderer, this.HasAudioTrack, this.HasVideoTrack,
-                    this.Stereo, this.OpusDtx, this.SubscriberAudioFallback, this.PublisherAudioFallback);
+                    this.Stereo, this.OpusDtx, this.SubscriberAudioFallback, this.PublisherAudioFallback, this.ScalableScreenshare);
             }
         }
 

@@ -520,10 +520,14 @@ namespace SytaLia
                 lock (this)
                 {
                     _rtcStatsReportEvent -= value;
-                    _rtcStatsCallback.on_rtc_stats_report = null;
-                    NativeMethods.otc_subscriber_set_rtc_stats_report_cb(subscriberPtr, _rtcStatsCallback);
+                    // The native callback is cleared only when the last handler is removed.
+                    if (_rtcStatsReportEvent == null)
+                    {
+                        _rtcStatsCallback.on_rtc_stats_report = null;
+                        NativeMethods.otc_subscriber_set_rtc_stats_report_cb(subscriberPtr, _rtcStatsCallback);
 
-                    _rtcStatsReportEvent = null;
+                        _rtcStatsReportEvent = null;
+                    }
                 }
             }
         }

@@ -159,6 +159,7 @@ namespace SytaLia
 
                 if (NativeMethods.otc_video_frame_set_metadata(frame, metadataPtr, (UIntPtr)(uint)value.Length) != 0)
                 {
+                    handle.Free();
                     throw new System.ArgumentOutOfRangeException();
                 }
 

@@ -27,8 +27,10 @@ static const audio_module_device input_devices[] = {
 static const audio_module_device output_devices[] = {
     { "speakers-builtin", "Stand-in Speakers" },
     { "headset-usb-0003", "Stand-in Headset" },
+    /* a name longer than the 128 bytes that the SDK reads of it */
+    { "display-port-004", "Stand-in Speakers on the display port of a monitor whose driver gives it a name that runs on past the 128 bytes of the engine list" },
 };
-static const audio_module_list inputs = { input_devices, 2 }, outputs = { output_devices, 2 };
+static const audio_module_list inputs = { input_devices, 2 }, outputs = { output_devices, 3 };
 static const char *selected_input = "mic-builtin-0001", *selected_output = "speakers-builtin";
 
 const audio_module_list *otc_audio_module_input_device_enumerator_new(void) { return &inputs; }
