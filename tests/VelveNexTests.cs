@@ -50,10 +50,13 @@ namespace Tests
         }
 
         // Pushes the lines to the token in one call and answers their persistent ids.
-        public string[] Send(string token, string lines, string query = "")
+        public string[] Send(string token, string lines, string query = "") =>
+            Post($"/send?token={Uri.EscapeDataString(token)}{query}", lines).Split('\n');
+
+        public string Post(string target, string body = "")
         {
             using (var client = new WebClient { Proxy = null })
-                return client.UploadString($"http://127.0.0.1:{ProxyPort}/send?token={Uri.EscapeDataString(token)}{query}", lines).Split('\n');
+                return client.UploadString($"http://127.0.0.1:{ProxyPort}{target}", body);
         }
 
         public void Dispose()
@@ -121,8 +124,7 @@ namespace Tests
         [Fact]
         public void RegistersAndWritesItsConfigAfterARegistrationError()
         {
-            using (var client = new WebClient { Proxy = null })
-                client.UploadString($"http://127.0.0.1:{push.ProxyPort}/register3?error=TOO_MANY_REGISTRATIONS", "");
+            push.Post("/register3?error=TOO_MANY_REGISTRATIONS");
             Run();
             Until("Status: Error trying to set up push subscription: Failed to get GCM token. Reponse: Error=TOO_MANY_REGISTRATIONS");
             var token = Until("FCM token: ", 30);

@@ -703,7 +703,6 @@ namespace SytaLia
                     {
                         _rtcStatsCallback.on_rtc_stats_report = null;
                         otkit.otc_publisher_set_rtc_stats_report_callback(publisherPtr, _rtcStatsCallback);
-                        _rtcStatsReportEvent = null;
                     }
                 }
             }

@@ -270,7 +270,6 @@ namespace SytaLia
                     {
                         _rtcStatsCallback.on_rtc_stats_report = null;
                         otkit.otc_subscriber_set_rtc_stats_report_callback(subscriberPtr, _rtcStatsCallback);
-                        _rtcStatsReportEvent = null;
                     }
                 }
             }

@@ -515,7 +515,6 @@ namespace SytaLia
                         _rtcStatsCallback.on_rtc_stats_report = null;
                         NativeMethods.otc_publisher_set_rtc_stats_report_cb(
                             publisherPtr, _rtcStatsCallback);
-                        _rtcStatsReportEvent = null;
                     }
                 }
             }

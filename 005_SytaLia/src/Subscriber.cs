@@ -525,8 +525,6 @@ namespace SytaLia
                     {
                         _rtcStatsCallback.on_rtc_stats_report = null;
                         NativeMethods.otc_subscriber_set_rtc_stats_report_cb(subscriberPtr, _rtcStatsCallback);
-
-                        _rtcStatsReportEvent = null;
                     }
                 }
             }
