@@ -73,7 +73,7 @@ namespace ConsoleApp1
                 }
 
                 //sleep for 30 seconds
-                Thread.Sleep((int)TimeSpan.FromSeconds(30).TotalMilliseconds);
+                Thread.Sleep(TimeSpan.FromSeconds(30));
             }
         }
 
