@@ -44,13 +44,13 @@ namespace SytaLiaFlutterNet
                 // replaces the old connection instead of running two.
                 EndSession();
                 _context = new Context(null);
-                var _devices = VideoCapturer.EnumerateDevices();
+                var devices = VideoCapturer.EnumerateDevices();
                 // Only the first enumerated camera is used; with none, Publisher stays null and
                 // the missing device is reported after connecting.
-                if (_devices != null && _devices.Count > 0)
+                if (devices != null && devices.Count > 0)
                 {
                     _cameraIndex = 0;
-                    var capturer = _devices[0].CreateVideoCapturer(VideoCapturer.Resolution.High,
+                    var capturer = devices[0].CreateVideoCapturer(VideoCapturer.Resolution.High,
                         VideoCapturer.FrameRate.Fps30);
                     Publisher = new Publisher.Builder(_context)
                     {
