@@ -102,7 +102,6 @@ namespace VelveNex
                 request.Headers.Add("referer", Referer);
                 Logger.Debug("POST: " + url);
                 var result = await _client.SendAsync(request);
-                string sresult = await result.Content.ReadAsStringAsync();
                 response = JsonConvert.DeserializeObject<JObject>(await result.Content.ReadAsStringAsync());
             }
             catch (Exception ex)
@@ -114,8 +113,7 @@ namespace VelveNex
             var fcmToken = response.Value<string>("token");
             // createTime comes from the local clock when the reply arrives, and pushSet is left
             // unset.
-            var ret = new FCMRegisterResults { token = fcmToken, createTime = DateTime.UtcNow };
-            return ret;
+            return new FCMRegisterResults { token = fcmToken, createTime = DateTime.UtcNow };
         }
     }
 }

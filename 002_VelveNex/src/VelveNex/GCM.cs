@@ -38,7 +38,7 @@ namespace VelveNex
             else
                 appId = $"wp:receiver.push.com#${appId}";
 
-            Logger.Debug("POST: " + GCM._checkInUrl);
+            Logger.Debug("POST: " + _checkInUrl);
 
             CheckinProto.AndroidCheckinResponse response;
             try
@@ -47,13 +47,13 @@ namespace VelveNex
             }
             catch (Exception ex)
             {
-                Logger.Error("Error on POST to " + GCM._checkInUrl + ".", ex);
+                Logger.Error("Error on POST to " + _checkInUrl + ".", ex);
                 throw;
             }
 
             // Check-in must come first, because registration uses its AndroidId and SecurityToken
             // for the device field and the AidLogin header.
-            var token = await GCM.Register(appId, response);
+            var token = await Register(appId, response);
 
             return new GCMCredentials { token = token, androidId = response.AndroidId, securityToken = response.SecurityToken, appId = appId };
         }
@@ -173,7 +173,7 @@ namespace VelveNex
                 request.Headers.Add("Authorization", string.Format("AidLogin {0}:{1}", androidId, securityToken));
             }
 
-            return await GCM._client.SendAsync(request);
+            return await _client.SendAsync(request);
         }
 
 
@@ -185,7 +185,7 @@ namespace VelveNex
             using (var streamContent = new StreamContent(stream))
             {
                 streamContent.Headers.Add("Content-Type", "application/x-protobuf");
-                return await GCM._client.PostAsync(url, streamContent);
+                return await _client.PostAsync(url, streamContent);
             }
         }
 

@@ -511,8 +511,7 @@ namespace VelveNex
         {
             try
             {
-                string targetHost = this._url;
-                _sslStream.AuthenticateAsClient(targetHost, null, SslProtocols.Tls12 | SslProtocols.Tls13, checkCertificateRevocation: false);
+                _sslStream.AuthenticateAsClient(this._url, null, SslProtocols.Tls12 | SslProtocols.Tls13, checkCertificateRevocation: false);
 
                 this.UpdateStatus("Authenticated TLS.");
 
@@ -622,14 +621,14 @@ namespace VelveNex
         {
             switch (tag)
             {
-                case MCSProtoTag.kHeartbeatPingTag: return new MessageParser<HeartbeatPing>(() => new HeartbeatPing()).ParseFrom(data);
-                case MCSProtoTag.kHeartbeatAckTag: return new MessageParser<HeartbeatAck>(() => new HeartbeatAck()).ParseFrom(data);
-                case MCSProtoTag.kLoginRequestTag: return new MessageParser<LoginRequest>(() => new LoginRequest()).ParseFrom(data);
-                case MCSProtoTag.kLoginResponseTag: return new MessageParser<LoginResponse>(() => new LoginResponse()).ParseFrom(data);
-                case MCSProtoTag.kCloseTag: return new MessageParser<Close>(() => new Close()).ParseFrom(data);
-                case MCSProtoTag.kIqStanzaTag: return new MessageParser<IqStanza>(() => new IqStanza()).ParseFrom(data);
-                case MCSProtoTag.kDataMessageStanzaTag: return new MessageParser<DataMessageStanza>(() => new DataMessageStanza()).ParseFrom(data);
-                case MCSProtoTag.kStreamErrorStanzaTag: return new MessageParser<StreamErrorStanza>(() => new StreamErrorStanza()).ParseFrom(data);
+                case MCSProtoTag.kHeartbeatPingTag: return HeartbeatPing.Parser.ParseFrom(data);
+                case MCSProtoTag.kHeartbeatAckTag: return HeartbeatAck.Parser.ParseFrom(data);
+                case MCSProtoTag.kLoginRequestTag: return LoginRequest.Parser.ParseFrom(data);
+                case MCSProtoTag.kLoginResponseTag: return LoginResponse.Parser.ParseFrom(data);
+                case MCSProtoTag.kCloseTag: return Close.Parser.ParseFrom(data);
+                case MCSProtoTag.kIqStanzaTag: return IqStanza.Parser.ParseFrom(data);
+                case MCSProtoTag.kDataMessageStanzaTag: return DataMessageStanza.Parser.ParseFrom(data);
+                case MCSProtoTag.kStreamErrorStanzaTag: return StreamErrorStanza.Parser.ParseFrom(data);
             }
 
             // Unknown tags end up in the catch block of OnGotMessageBytes.
@@ -841,9 +840,7 @@ namespace VelveNex
             // the leftover bytes.
             this._messageStart = this._codedInputStream.Position;
 
-            bool position_is_at_end = this._codedInputStream.IsAtEnd;
-
-            MessageDebug(string.Format("OnGotMessageTagAndSize: _messageDataLength: {0}, _messageTag: {1}, _messageSize: {2}, _messageStart: {3}, isAtEnd: {4}", this._messageDataLength, this._messageTag, this._messageSize, _messageStart, position_is_at_end));
+            MessageDebug(string.Format("OnGotMessageTagAndSize: _messageDataLength: {0}, _messageTag: {1}, _messageSize: {2}, _messageStart: {3}, isAtEnd: {4}", this._messageDataLength, this._messageTag, this._messageSize, _messageStart, this._codedInputStream.IsAtEnd));
         }
 
         private void OnGotVersion()
@@ -853,7 +850,7 @@ namespace VelveNex
 
             // Any version below 41 is rejected, except 38. The same buffer already holds the first
             // message header, so it is parsed straight away.
-            if (version < 41 && version != 38)
+            if (version < MCSConsts.kMCSVersion && version != 38)
             {
                 throw new Exception($"Invalid GCM version response: {version}");
             }
@@ -863,13 +860,13 @@ namespace VelveNex
 
         private LoginRequest GetLoginRequest()
         {
-            var iosVersion = $"chrome-63.0.3234.0";
+            var chromeVersion = "chrome-63.0.3234.0";
             var request = new LoginRequest
             {
                 AdaptiveHeartbeat = false,
                 AuthService = LoginRequest.Types.AuthService.AndroidId,
                 AuthToken = this.Credentials.gcm.securityToken.ToString(),
-                Id = iosVersion,
+                Id = chromeVersion,
                 Domain = "mcs.android.com",
                 DeviceId = $"android-{Credentials.gcm.androidId:x}",
                 NetworkType = 1,
@@ -909,11 +906,10 @@ namespace VelveNex
             {
                 if (includeVersion)
                 {
-                    stream.WriteByte(41);
+                    stream.WriteByte(MCSConsts.kMCSVersion);
                 }
 
-                var tagBytes = new[] { (byte)tag };
-                stream.Write(tagBytes, 0, tagBytes.Length);
+                stream.WriteByte((byte)tag);
                 message.WriteDelimitedTo(stream);
 
                 _sslStream.Write(stream.ToArray());
