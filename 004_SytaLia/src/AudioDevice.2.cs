@@ -1,7 +1,0 @@
-using System;
-
-using connection = System.IntPtr;
-
-namespace SytaLia
-{
-}
