@@ -261,7 +261,7 @@ namespace SytaLia
             GetNativeInstance().otc_audio_device_restart_output();
         }
 
-        private static unsafe string ParseUmanagedString(IntPtr unmanagedString, int maxLength)
+        private static unsafe string ParseUnmanagedString(IntPtr unmanagedString, int maxLength)
         {
             if (unmanagedString == IntPtr.Zero)
             {
@@ -288,7 +288,7 @@ namespace SytaLia
             return null;
         }
 
-        private static string ParseUmanagedString(byte[] unmanagedString)
+        private static string ParseUnmanagedString(byte[] unmanagedString)
         {
             if (unmanagedString == null)
             {
@@ -309,7 +309,7 @@ namespace SytaLia
             return null;
         }
 
-        private static string ParseUmanagedString(char[] unmanagedString)
+        private static string ParseUnmanagedString(char[] unmanagedString)
         {
             if (unmanagedString == null)
             {
@@ -892,12 +892,12 @@ namespace SytaLia
 
             string IAudioDeviceNative.otc_audio_module_input_device_enumerator_get_device_id(IntPtr device_enumerator, int device_index)
             {
-                return ParseUmanagedString(otc_audio_module_input_device_enumerator_get_device_id(device_enumerator, device_index), AUDIO_DEVICE_ID_LEN_MAX);
+                return ParseUnmanagedString(otc_audio_module_input_device_enumerator_get_device_id(device_enumerator, device_index), AUDIO_DEVICE_ID_LEN_MAX);
             }
 
             string IAudioDeviceNative.otc_audio_module_input_device_enumerator_get_device_name(IntPtr device_enumerator, int device_index)
             {
-                return ParseUmanagedString(otc_audio_module_input_device_enumerator_get_device_name(device_enumerator, device_index), AUDIO_DEVICE_NAME_LEN_MAX);
+                return ParseUnmanagedString(otc_audio_module_input_device_enumerator_get_device_name(device_enumerator, device_index), AUDIO_DEVICE_NAME_LEN_MAX);
             }
 
             int IAudioDeviceNative.otc_audio_module_input_device_enumerator_delete(IntPtr device_enumerator)
@@ -922,12 +922,12 @@ namespace SytaLia
 
             string IAudioDeviceNative.otc_audio_module_output_device_enumerator_get_device_id(IntPtr device_enumerator, int device_index)
             {
-                return ParseUmanagedString(otc_audio_module_output_device_enumerator_get_device_id(device_enumerator, device_index), AUDIO_DEVICE_ID_LEN_MAX);
+                return ParseUnmanagedString(otc_audio_module_output_device_enumerator_get_device_id(device_enumerator, device_index), AUDIO_DEVICE_ID_LEN_MAX);
             }
 
             string IAudioDeviceNative.otc_audio_module_output_device_enumerator_get_device_name(IntPtr device_enumerator, int device_index)
             {
-                return ParseUmanagedString(otc_audio_module_output_device_enumerator_get_device_name(device_enumerator, device_index), AUDIO_DEVICE_NAME_LEN_MAX);
+                return ParseUnmanagedString(otc_audio_module_output_device_enumerator_get_device_name(device_enumerator, device_index), AUDIO_DEVICE_NAME_LEN_MAX);
             }
 
             int IAudioDeviceNative.otc_audio_module_output_device_enumerator_delete(IntPtr device_enumerator)

@@ -49,11 +49,11 @@ namespace SytaLia {
                 UriBuilder uri = new UriBuilder(System.Reflection.Assembly.GetExecutingAssembly().CodeBase);
                 // The path is this assembly's directory plus name. Failures such as a missing file
                 // are only logged.
-                var assName = System.Reflection.AssemblyName.GetAssemblyName(
+                var assemblyName = System.Reflection.AssemblyName.GetAssemblyName(
                     System.IO.Path.GetDirectoryName(Uri.UnescapeDataString(uri.Path)) + "\\" + name
                 );
 
-                System.AppDomain.CurrentDomain.Load(assName); 
+                System.AppDomain.CurrentDomain.Load(assemblyName); 
             } catch (System.Exception e) {
                 Logger.Warn("Context.TryToLoadAssembly -> Failed to load assembly [{0}]. Error: {1}", name, e.Message);
             }
@@ -66,14 +66,13 @@ namespace SytaLia {
         /// one.
         /// </summary>
         internal T instantiateClassIfAvailable<T>(String name) where T : class {
-            var assList = AppDomain.CurrentDomain.GetAssemblies();
-            foreach (var ass in assList) {
+            var assemblies = AppDomain.CurrentDomain.GetAssemblies();
+            foreach (var assembly in assemblies) {
                 try {
-                    var derivedTypeList = ass.GetTypes();
-                    foreach(var derivedType in derivedTypeList) {
-                        if(derivedType.FullName == name) {
-                            var obj = (T)Activator.CreateInstance(derivedType);
-                            return obj;
+                    var types = assembly.GetTypes();
+                    foreach(var type in types) {
+                        if(type.FullName == name) {
+                            return (T)Activator.CreateInstance(type);
                         }
                     }
                 } catch {

@@ -497,7 +497,7 @@ namespace SytaLia
 				// must sit below maxLength, so Type keeps at most 127 bytes of text and Data at
 				// most 8195; a 200-byte type arrives as null. The bytes found are decoded as
 				// UTF-8.
-				string ParseUmanagedString (IntPtr unmanagedString, int maxLength)
+				string ParseUnmanagedString (IntPtr unmanagedString, int maxLength)
 				{
 					if (unmanagedString == IntPtr.Zero) {
 						return null;
@@ -517,8 +517,8 @@ namespace SytaLia
 				if (session != null && session.Signal != null) {
 					Logger.Debug ("Session", "SessionOnSignalReceived", "Signal received");
 					SignalEventArgs args = new SignalEventArgs () {
-						Type = ParseUmanagedString (type, 128),
-						Data = ParseUmanagedString (data, 8196),
+						Type = ParseUnmanagedString (type, 128),
+						Data = ParseUnmanagedString (data, 8196),
 					};
 					// Connection is left null when the native side passes no connection pointer.
 					if (connection != IntPtr.Zero) {

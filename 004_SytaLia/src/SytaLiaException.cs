@@ -87,8 +87,8 @@ namespace SytaLia
             base.GetObjectData(info,context);
             // Both the code and its description are stored; the deserialization constructor reads
             // the code back.
-            info.AddValue("ErrorCode",(object)ErrorCode);
-            info.AddValue("ErrorDescription", (object)GetDescriptionFromError(ErrorCode));
+            info.AddValue("ErrorCode",ErrorCode);
+            info.AddValue("ErrorDescription", GetDescriptionFromError(ErrorCode));
         }
     }
 }

@@ -97,8 +97,7 @@ namespace SytaLia
                 }
 
                 // The FrameRate values equal their frame counts, so the cast yields fps directly.
-                int frameRateInt = (int)frameRate;
-                return CreateVideoCapturer(width, height, frameRateInt);
+                return CreateVideoCapturer(width, height, (int)frameRate);
             }
 
             protected virtual void Dispose(bool disposing)

@@ -54,14 +54,14 @@ namespace SytaLia
                     // them in.
                     if (isCopy == true)
                     {
-                        var ks = otkit.otc_video_frame_delete(frame);
-                        if (ks != (int)OTC_Result.OTC_SUCCESS)
+                        var result = otkit.otc_video_frame_delete(frame);
+                        if (result != (int)OTC_Result.OTC_SUCCESS)
                         {
                             // A failed delete is logged and not thrown, because this path can run
                             // from the finalizer.
                             Logger.Warn("VideoFrame", "Dispose",
                                 "Error deleting frame [{0}]",
-                                new object[] { ks });
+                                new object[] { result });
                         }
                     }
                 }
