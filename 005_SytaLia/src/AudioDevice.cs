@@ -51,8 +51,8 @@ namespace SytaLia
             for (int i = 0; i < deviceCount; i++)
             {
                 InputAudioDevice audioDevice = new InputAudioDevice(
-                    ParseUmanagedString(NativeMethods.otc_audio_module_input_device_enumerator_get_device_name(audioDeviceEnumerator, i), AUDIO_DEVICE_NAME_LEN_MAX),
-                    ParseUmanagedString(NativeMethods.otc_audio_module_input_device_enumerator_get_device_id(audioDeviceEnumerator, i), AUDIO_DEVICE_ID_LEN_MAX)
+                    ParseUnmanagedString(NativeMethods.otc_audio_module_input_device_enumerator_get_device_name(audioDeviceEnumerator, i), AUDIO_DEVICE_NAME_LEN_MAX),
+                    ParseUnmanagedString(NativeMethods.otc_audio_module_input_device_enumerator_get_device_id(audioDeviceEnumerator, i), AUDIO_DEVICE_ID_LEN_MAX)
                     );
 
                 list.Add(audioDevice);
@@ -84,8 +84,8 @@ namespace SytaLia
             for (int i = 0; i < deviceCount; i++)
             {
                 var audioDevice = new OutputAudioDevice(
-                    ParseUmanagedString(NativeMethods.otc_audio_module_output_device_enumerator_get_device_name(audioDeviceEnumerator, i), AUDIO_DEVICE_NAME_LEN_MAX),
-                    ParseUmanagedString(NativeMethods.otc_audio_module_output_device_enumerator_get_device_id(audioDeviceEnumerator, i), AUDIO_DEVICE_ID_LEN_MAX)
+                    ParseUnmanagedString(NativeMethods.otc_audio_module_output_device_enumerator_get_device_name(audioDeviceEnumerator, i), AUDIO_DEVICE_NAME_LEN_MAX),
+                    ParseUnmanagedString(NativeMethods.otc_audio_module_output_device_enumerator_get_device_id(audioDeviceEnumerator, i), AUDIO_DEVICE_ID_LEN_MAX)
                     );
 
                 list.Add(audioDevice);
@@ -307,7 +307,7 @@ namespace SytaLia
         /// with maxLength 128 a 10-byte name plus its terminator is decoded as UTF-8, while 128
         /// non-zero bytes give null.
         /// </summary>
-        private static unsafe string ParseUmanagedString(IntPtr unmanagedString, int maxLength)
+        private static unsafe string ParseUnmanagedString(IntPtr unmanagedString, int maxLength)
         {
             // A null native pointer becomes a null name or id.
             if (unmanagedString == IntPtr.Zero)
@@ -335,7 +335,7 @@ namespace SytaLia
         /// <summary>
         /// Decodes as ASCII up to the first zero; a buffer without any zero gives null.
         /// </summary>
-        private static string ParseUmanagedString(byte[] unmanagedString)
+        private static string ParseUnmanagedString(byte[] unmanagedString)
         {
             if (unmanagedString == null)
             {
@@ -355,7 +355,7 @@ namespace SytaLia
         /// Requires a zero somewhere in the array but then builds the string from the whole array,
         /// so the zero and everything after it are kept in the result.
         /// </summary>
-        private static string ParseUmanagedString(char[] unmanagedString)
+        private static string ParseUnmanagedString(char[] unmanagedString)
         {
             if (unmanagedString == null)
             {

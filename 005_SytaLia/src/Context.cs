@@ -108,8 +108,8 @@ namespace SytaLia
                 var uri = new System.UriBuilder(System.Reflection.Assembly.GetExecutingAssembly().CodeBase);
                 var path = System.Uri.UnescapeDataString(uri.Path);
                 var directory = System.IO.Path.GetDirectoryName(path);
-                var name2 = System.Reflection.AssemblyName.GetAssemblyName(directory + "\\" + name);
-                System.AppDomain.CurrentDomain.Load(name2);
+                var assemblyName = System.Reflection.AssemblyName.GetAssemblyName(directory + "\\" + name);
+                System.AppDomain.CurrentDomain.Load(assemblyName);
             }
             catch (System.Exception e)
             {
@@ -127,12 +127,12 @@ namespace SytaLia
                 // Assemblies whose types cannot be read, and types whose constructor throws, are
                 // skipped silently.
                 try {
-                var type = assembly.GetTypes();
-                    foreach (var type2 in type)
+                var types = assembly.GetTypes();
+                    foreach (var type in types)
                     {
-                        if (type2.FullName == name)
+                        if (type.FullName == name)
                         {
-                            return (T) System.Activator.CreateInstance(type2);
+                            return (T) System.Activator.CreateInstance(type);
                         }
                     }
                 }

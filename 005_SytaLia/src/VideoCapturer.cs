@@ -174,10 +174,10 @@ namespace SytaLia
             /// </summary>
             internal long CalculateDistance(int width, int height, int fps, PixelFormat pixelFormat)
             {
-                long firstCalc = ((long)(Height) << (32 + 12)) + ((long)(Width) << (12 + 12)) + ((long)(Fps)  << 8) + (int)PixelFormat;
-                long secondCalc = ((long)(height) << (32 + 12)) + ((long)(width) << (12 + 12)) + ((long)(fps) << 8) + (int)pixelFormat;
+                long thisBits = ((long)(Height) << (32 + 12)) + ((long)(Width) << (12 + 12)) + ((long)(Fps)  << 8) + (int)PixelFormat;
+                long thatBits = ((long)(height) << (32 + 12)) + ((long)(width) << (12 + 12)) + ((long)(fps) << 8) + (int)pixelFormat;
 
-                return Math.Abs(firstCalc - secondCalc);
+                return Math.Abs(thisBits - thatBits);
             }
         }
 
@@ -220,9 +220,9 @@ namespace SytaLia
         {
             List<VideoDevice> result = new List<VideoDevice>();
             IList<Tuple<NativeAPI, VideoDevice>> devicesByAPI = NativeCapturerDeviceEnumerator.EnumerateDevicesByAPI();
-            foreach (Tuple<NativeAPI, VideoDevice> devicebyAPI in devicesByAPI)
+            foreach (Tuple<NativeAPI, VideoDevice> deviceByAPI in devicesByAPI)
             {
-                result.Add(devicebyAPI.Item2);
+                result.Add(deviceByAPI.Item2);
             }
             return result.AsReadOnly();
         }
