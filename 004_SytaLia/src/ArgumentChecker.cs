@@ -5,7 +5,7 @@ namespace SytaLia
 {
     class ArgumentChecker
     {
-        public static void CheckAgument<T>(bool condition, string argumentName = "") where T : ArgumentException
+        public static void CheckArgument<T>(bool condition, string argumentName = "") where T : ArgumentException
         {
             if (!condition)
             {

@@ -191,8 +191,8 @@ namespace SytaLia
         /// <param name="audioDevice">The IAudioDevice implementation to use</param>
         public static void SetCustomAudioDevice(Context context, IAudioDevice audioDevice)
         {
-            ArgumentChecker.CheckAgument<ArgumentNullException>(context != null, "");
-            ArgumentChecker.CheckAgument<ArgumentNullException>(audioDevice != null, "");
+            ArgumentChecker.CheckArgument<ArgumentNullException>(context != null, "");
+            ArgumentChecker.CheckArgument<ArgumentNullException>(audioDevice != null, "");
 
             Logger.Info(nameof(AudioDevice), nameof(SetCustomAudioDevice), "Setting custom audio device [{0}]", audioDevice.GetType());
 

@@ -401,11 +401,11 @@ namespace SytaLia
         {
             // A context is required, because every event raised later goes through
             // context.Dispatcher.
-            ArgumentChecker.CheckAgument<ArgumentNullException>(context != null);
+            ArgumentChecker.CheckArgument<ArgumentNullException>(context != null);
 
             // At least one of audio or video must be requested; passing false for both throws
             // ArgumentException.
-            ArgumentChecker.CheckAgument<ArgumentException>(hasAudioTrack || hasVideoTrack); //At least one kind of track is needed
+            ArgumentChecker.CheckArgument<ArgumentException>(hasAudioTrack || hasVideoTrack); //At least one kind of track is needed
 
             // When video is requested without a capturer, the first enumerated device is used at
             // Medium resolution and 30 fps. With no devices, capturer stays null and the publisher

@@ -53,9 +53,9 @@ namespace SytaLia
 		{
 			// Null context, apiKey or sessionId throws ArgumentNullException before any native
 			// object is created.
-			ArgumentChecker.CheckAgument<ArgumentNullException> (context != null, "");
-			ArgumentChecker.CheckAgument<ArgumentNullException> (apiKey != null, "");
-			ArgumentChecker.CheckAgument<ArgumentNullException> (sessionId != null, "");
+			ArgumentChecker.CheckArgument<ArgumentNullException> (context != null, "");
+			ArgumentChecker.CheckArgument<ArgumentNullException> (apiKey != null, "");
+			ArgumentChecker.CheckArgument<ArgumentNullException> (sessionId != null, "");
 			// This log line includes the API key, the session id and the ICE config.
 			Logger.Info ("Session", "Session",
 				"Creating session with: Api Key [{0}], session Id [{1}], ip whitelist [{2}], Api url [{3}], Proxy Url [{4}], Ice config [{5}]",
@@ -266,7 +266,7 @@ namespace SytaLia
 
 		public void Publish (Publisher publisher)
 		{
-			ArgumentChecker.CheckAgument<ArgumentNullException> (publisher != null, "");
+			ArgumentChecker.CheckArgument<ArgumentNullException> (publisher != null, "");
 			Logger.Info ("Session", "Publish", "Publishing");
 			int result = otkit.otc_session_publish (sessionPtr, publisher.publisherPtr);
 			if (result != 0) {
@@ -281,7 +281,7 @@ namespace SytaLia
 
 		public void Unpublish (Publisher publisher)
 		{
-			ArgumentChecker.CheckAgument<ArgumentNullException> (publisher != null, "");
+			ArgumentChecker.CheckArgument<ArgumentNullException> (publisher != null, "");
 			Logger.Info ("Session", "Unpublish", "Unpublishing");
 			int result = otkit.otc_session_unpublish (sessionPtr, publisher.publisherPtr);
 			if (result != 0) {
@@ -319,7 +319,7 @@ namespace SytaLia
 
 		public void ForceMuteStream (Stream stream)
 		{
-			ArgumentChecker.CheckAgument<ArgumentNullException> (stream != null, "");
+			ArgumentChecker.CheckArgument<ArgumentNullException> (stream != null, "");
 			Logger.Info ("Session", "ForceMuteStream", "Forcing mute stream");
 			int result = otkit.otc_session_force_mute_stream (sessionPtr, stream.Id);
 			if (result != 0) {

@@ -510,8 +510,8 @@ namespace SytaLia
         public Subscriber(Context context, Stream stream, IVideoRenderer renderer = null)
         {
             // Both context and stream are required. A null value throws ArgumentNullException.
-            ArgumentChecker.CheckAgument<ArgumentNullException>((context != null), "");
-            ArgumentChecker.CheckAgument<ArgumentNullException>((stream != null), "");
+            ArgumentChecker.CheckArgument<ArgumentNullException>((context != null), "");
+            ArgumentChecker.CheckArgument<ArgumentNullException>((stream != null), "");
 
             // Without a renderer, frames go to DummyRenderer, which releases them immediately.
             if (renderer == null)

@@ -26,7 +26,7 @@ namespace SytaLia
 
             // This check compares an IntPtr with null, which is always true, so it never throws,
             // not even for IntPtr.Zero.
-            ArgumentChecker.CheckAgument<ArgumentNullException>(nativeCapturer != null);
+            ArgumentChecker.CheckArgument<ArgumentNullException>(nativeCapturer != null);
 
             // The single-argument overload sends rotation 0.
             otkit.otc_video_capturer_provide_frame(nativeCapturer, 0, frame.frame);
@@ -34,7 +34,7 @@ namespace SytaLia
 
         public void Consume(VideoFrame frame, int rotation)
         {
-            ArgumentChecker.CheckAgument<ArgumentNullException>(nativeCapturer != null);
+            ArgumentChecker.CheckArgument<ArgumentNullException>(nativeCapturer != null);
 
             otkit.otc_video_capturer_provide_frame(nativeCapturer, rotation, frame.frame);
         }
@@ -42,7 +42,7 @@ namespace SytaLia
 
         public void SetVideoContentHint(VideoContentHint contentHint)
         {
-            ArgumentChecker.CheckAgument<ArgumentNullException>(nativeCapturer != null);
+            ArgumentChecker.CheckArgument<ArgumentNullException>(nativeCapturer != null);
 
             // The hint travels as the enum's integer value, so the VideoContentHint numbering must
             // match the native side.
@@ -51,7 +51,7 @@ namespace SytaLia
 
         public VideoContentHint GetVideoContentHint()
         {
-            ArgumentChecker.CheckAgument<ArgumentNullException>(nativeCapturer != null);
+            ArgumentChecker.CheckArgument<ArgumentNullException>(nativeCapturer != null);
 
             return (VideoContentHint)otkit.otc_video_capturer_get_content_hint(nativeCapturer);
         }
