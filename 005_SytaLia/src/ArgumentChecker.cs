@@ -8,7 +8,7 @@ namespace SytaLia
         /// T needs a public constructor taking one string. argumentName fills whatever that
         /// parameter means for T.
         /// </summary>
-        public static void CheckAgument<T>(bool condition, String argumentName = "") where T : ArgumentException
+        public static void CheckArgument<T>(bool condition, String argumentName = "") where T : ArgumentException
         {
             if (!condition)
             {

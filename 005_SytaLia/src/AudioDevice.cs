@@ -217,8 +217,8 @@ namespace SytaLia
         {
             // Both arguments are checked before any state changes, so a null argument leaves the
             // bus and callbacks as they were.
-            ArgumentChecker.CheckAgument<ArgumentNullException>(context != null, nameof(context));
-            ArgumentChecker.CheckAgument<ArgumentNullException>(audioDevice != null, nameof(audioDevice));
+            ArgumentChecker.CheckArgument<ArgumentNullException>(context != null, nameof(context));
+            ArgumentChecker.CheckArgument<ArgumentNullException>(audioDevice != null, nameof(audioDevice));
 
             Logger.Info(nameof(AudioDevice), nameof(SetCustomAudioDevice), "Setting custom audio device [{0}]", audioDevice.GetType());
 

@@ -718,8 +718,8 @@ namespace SytaLia
         {
             // A null context raises ArgumentNullException. A publisher with neither audio nor
             // video raises ArgumentException.
-            ArgumentChecker.CheckAgument<ArgumentNullException>(context != null, "");
-            ArgumentChecker.CheckAgument<ArgumentException>(hasAudioTrack || hasVideoTrack, "");
+            ArgumentChecker.CheckArgument<ArgumentNullException>(context != null, "");
+            ArgumentChecker.CheckArgument<ArgumentException>(hasAudioTrack || hasVideoTrack, "");
             // This holds a reference on the native library for the publisher's lifetime. Dispose
             // releases it.
             Context.AddOtkitReference();

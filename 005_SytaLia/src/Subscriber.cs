@@ -28,8 +28,8 @@ namespace SytaLia
         [Obsolete("This constructor IS NOW DEPRECATED AND WILL BE REMOVED in the next version. Please use Subscriber.Builder instead")]
         public Subscriber(Context context, Stream stream, IVideoRenderer renderer = null) {
             // Context and stream must be non-null. Renderer may be null.
-            ArgumentChecker.CheckAgument<ArgumentNullException>(context != null, "");
-            ArgumentChecker.CheckAgument<ArgumentNullException>(stream != null, "");
+            ArgumentChecker.CheckArgument<ArgumentNullException>(context != null, "");
+            ArgumentChecker.CheckArgument<ArgumentNullException>(stream != null, "");
 
             // Each Subscriber takes one reference on the shared native library here. Dispose gives
             // it back exactly once, guarded by disposedValue. When the count reaches zero, all
