@@ -21,8 +21,8 @@ namespace SytaLia
 
         internal static void Free(IntPtr ptr)
         {
-            System.Runtime.InteropServices.GCHandle h = System.Runtime.InteropServices.GCHandle.FromIntPtr(ptr);
-            if (h.IsAllocated) h.Free();
+            System.Runtime.InteropServices.GCHandle handle = System.Runtime.InteropServices.GCHandle.FromIntPtr(ptr);
+            if (handle.IsAllocated) handle.Free();
         }
     }
 }

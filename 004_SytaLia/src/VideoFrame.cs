@@ -111,17 +111,17 @@ namespace SytaLia
             {
                 // The array is pinned, so its address stays fixed while the native call reads it.
                 // The finally block frees the handle even when the call fails.
-                var val = GCHandle.Alloc(value, GCHandleType.Pinned);
+                var handle = GCHandle.Alloc(value, GCHandleType.Pinned);
                 try
                 {
-                    IntPtr ptr = val.AddrOfPinnedObject();
+                    IntPtr ptr = handle.AddrOfPinnedObject();
                     // Any non-success result is reported as ArgumentOutOfRangeException.
                     if (otkit.otc_video_frame_set_metadata(frame, ptr, new UIntPtr((uint)value.Length)) != (int)OTC_Result.OTC_SUCCESS)
                         throw new ArgumentOutOfRangeException();
                 }
                 finally
                 {
-                    val.Free();
+                    handle.Free();
                 }
             }
         }
